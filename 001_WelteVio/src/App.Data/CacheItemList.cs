@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace App.Data
+{
+    public sealed class CacheItemList : List<CacheItem>
+    {
+    }
+}

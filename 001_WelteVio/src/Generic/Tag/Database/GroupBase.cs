@@ -1,0 +1,11 @@
+using App.Data;
+
+namespace App.Data
+{
+    internal abstract class GroupBase : Chunk
+    {
+        protected GroupBase()
+        {
+        }
+    }
+}

@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.ComponentModel;
+using System.Linq;
+namespace App
+{
+	public class DownloadSession : IDisposable
+	{
+		protected AutoResetEvent CompletionEvent;
+		protected ProtocolClient Protocol;
+		protected ChunkDownloader VideoChunks;
+		protected ChunkDownloader AudioChunks;
+		protected Phase Mode;
+
+		protected long State;
+
+		protected readonly ReaderWriterLockSlim StateLock = new ReaderWriterLockSlim();
+
+		public DownloadSession(int blockSize = 2097152, int downloadThreads = 0)
+		{
+			CompletionEvent = new AutoResetEvent(initialState: false);
+			State = 0L;
+			Protocol = new ProtocolClient();
+			Protocol.ItemFinished += new Action<IntPtr, int, byte[], long>(OnItemFinished);
+			Protocol.ErrorOccurred += new Action<Exception>(OnProtocolError);
+			VideoChunks = new ChunkDownloader(blockSize, downloadThreads);
+			AudioChunks = new ChunkDownloader(blockSize, downloadThreads);
+			VideoChunks.DownloadCompleted += new Action<object, AsyncCompletedEventArgs>(OnChunkCompleted);
+			VideoChunks.DownloadProgressChanged += new Action<object, ProgressChangedEventArgs, byte[]>(OnChunkProgressChanged);
+			AudioChunks.DownloadCompleted += new Action<object, AsyncCompletedEventArgs>(OnChunkCompleted);
+			AudioChunks.DownloadProgressChanged += new Action<object, ProgressChangedEventArgs, byte[]>(OnChunkProgressChanged);
+		}
+
+		protected event Action<int, byte[], long, bool?> InternalDataReceived;
+
+		public event Action<int, byte[], long, bool?> DataReceived
+		{
+			add
+			{
+				if (InternalDataReceived == null || !InternalDataReceived.GetInvocationList().Contains(value))
+				{
+					InternalDataReceived += value;
+				}
+			}
+			remove
+			{
+				InternalDataReceived -= value;
+			}
+		}
+
+		protected event Action<string> InternalStatus;
+
+		public event Action<string> StatusChanged
+		{
+			add
+			{
+				if (InternalStatus == null || !InternalStatus.GetInvocationList().Contains(value))
+				{
+					InternalStatus += value;
+				}
+			}
+			remove
+			{
+				InternalStatus -= value;
+			}
+		}
+
+		public void Dispose()
+		{
+			lock (this)
+			{
+				Protocol?.Dispose();
+				CompletionEvent.Reset();
+				Interlocked.Exchange(ref State, 0L);
+			}
+		}
+
+		public void Cancel()
+		{
+			Interlocked.Exchange(ref State, 1L);
+			lock (this)
+			{
+				if (AudioChunks != null && Mode != Phase.Stopping)
+				{
+					AudioChunks.Cancel();
+				}
+				if (VideoChunks != null && (Mode == Phase.Idle || Mode == Phase.Stopping))
+				{
+					VideoChunks.Cancel();
+				}
+			}
+		}
+
+		public void Download(VideoInfo info, bool includeAudio = false, bool writeTags = false)
+		{
+			bool queued = ThreadPool.QueueUserWorkItem(delegate
+			{
+				bool lockTaken = false;
+				try
+				{
+					StateLock.EnterWriteLock();
+					lockTaken = true;
+					if (info.RealQuality == ResultCode.Success)
+					{
+						Mode = (includeAudio ? Phase.Starting : Phase.Stopping);
+					}
+					else if (info.RealVideoQualityCode != 0 && info.RealAudioQualityCode != 0)
+					{
+						Mode = Phase.Idle;
+					}
+					else if (info.RealVideoQualityCode != 0 && info.RealAudioQualityCode == 0)
+					{
+						Mode = Phase.Stopping;
+					}
+					Dictionary<string, string> whichFormats = new Dictionary<string, string>();
+					if (writeTags)
+					{
+						whichFormats.Add("Artist", info.Author);
+						whichFormats.Add("Album", info.Title);
+					}
+					if (Mode.Equals(Phase.Idle) || Mode.Equals(Phase.Starting) || Mode.Equals(Phase.Active))
+					{
+						try
+						{
+							Protocol.Start(Mode, whichFormats);
+						}
+						catch
+						{
+							Dispose();
+							RaiseStatus("We cannot download this clip. The video is most likely listed as\n\t\t\t\t\t\t\t\t\tinappropriate on YouTube (based on it's age or content) and can only be downloaded-when\n\t\t\t\t\t\t\t\t\tconverting - with the option `Allow converting 'Adult' videos'. Please click abort below,\n\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and check this option, then try again.");
+							return;
+						}
+					}
+					if (!Mode.Equals(Phase.Stopping))
+					{
+						FormatStream fileFormatData = info.FormatsData.FirstOrDefault((FormatStream p) => p.Itag == info.RealAudioQualityCode);
+						if (fileFormatData == null)
+						{
+							Dispose();
+							RaiseStatus("We cannot download the audio stream. Please click abort below,\n\t\t\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and disable the audio filter. This will allow to video stream\n\t\t\t\t\t\t\t\t\t\t\tto be downloaded without us getting blocked (for whatever reason). Then try again.");
+							return;
+						}
+						AudioChunks.BeginDownload(fileFormatData.Url, OnOffState.Off);
+					}
+					if (Mode.Equals(Phase.Stopping) || Mode.Equals(Phase.Idle))
+					{
+						FormatStream fileFormatData2 = info.FormatsData.FirstOrDefault((FormatStream p) => p.Itag == info.RealVideoQualityCode);
+						if (fileFormatData2 == null)
+						{
+							Dispose();
+							RaiseStatus("We cannot download the video stream. Please click abort below,\n\t\t\t\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and disable the audio filter. This will allow to audio stream\n\t\t\t\t\t\t\t\t\t\t\t\tto be downloaded without us getting blocked (for whatever reason). Then try again.");
+							return;
+						}
+						VideoChunks.BeginDownload(fileFormatData2.Url, OnOffState.On);
+					}
+				}
+				finally
+				{
+					if (lockTaken)
+					{
+						StateLock.ExitWriteLock();
+					}
+				}
+			});
+			CompletionEvent.WaitOne();
+		}
+
+		private void OnProtocolError(Exception ex)
+		{
+			CompletionEvent.Set();
+			Dispose();
+		}
+
+		private void OnItemFinished(IntPtr targetPtr, int type, byte[] buffer, long idx)
+		{
+			bool notCancelled = Interlocked.Read(ref State) == 0;
+			RaiseDataReceived(type, buffer, idx, notCancelled);
+			if (type == 2)
+			{
+				CompletionEvent.Set();
+				Interlocked.Exchange(ref State, 0L);
+			}
+		}
+
+		private void OnChunkCompleted(object sender, AsyncCompletedEventArgs e)
+		{
+			ChunkDownloader customWebClient = sender as ChunkDownloader;
+			bool notCancelled = Interlocked.Read(ref State) == 0;
+			if (customWebClient != null && customWebClient.Type.Equals(OnOffState.Off))
+			{
+				Protocol.Complete(OnOffState.Off);
+			}
+			else if (Mode.Equals(Phase.Stopping))
+			{
+				RaiseDataReceived(2, null, 0L, notCancelled);
+				Interlocked.Exchange(ref State, 0L);
+				CompletionEvent.Set();
+			}
+			else
+			{
+				Protocol.Complete(OnOffState.On);
+			}
+		}
+
+		private void OnChunkProgressChanged(object sender, ProgressChangedEventArgs e, byte[] byteArray)
+		{
+			ChunkDownloader customWebClient = sender as ChunkDownloader;
+			if (customWebClient != null && customWebClient.Type.Equals(OnOffState.Off))
+			{
+				Protocol.Write(byteArray, OnOffState.Off);
+			}
+			else if (Mode.Equals(Phase.Stopping))
+			{
+				RaiseDataReceived(0, byteArray, byteArray.Length, null);
+			}
+			else
+			{
+				Protocol.Write(byteArray, OnOffState.On);
+			}
+		}
+
+		protected void RaiseDataReceived(int type, byte[] buffer, long idx, bool? isCancelled)
+		{
+			Action<int, byte[], long, bool?> action = InternalDataReceived;
+			if (action != null)
+			{
+				action(type, buffer, idx, isCancelled);
+			}
+		}
+
+		protected void RaiseStatus(string message)
+		{
+			Action<string> action = InternalStatus;
+			if (action != null)
+			{
+				action(message);
+			}
+		}
+	}
+
+}

@@ -1,0 +1,10 @@
+using System.Windows.Media.Imaging;
+
+namespace App{
+    public interface IDeviceInfo{
+        string TargetName1 { get; set; }
+        BitmapImage Icon { get; set; }
+        string DeviceType { get; set; }
+        string Udid { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace App
+{
+	internal class FileProgressEventArgs : EventArgs
+	{
+        internal ulong WritedBytesPortion {set;get;}
+        internal string ProcessedFileName { set; get;}
+    }
+}
