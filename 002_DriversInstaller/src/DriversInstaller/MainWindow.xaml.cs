@@ -89,9 +89,9 @@ namespace DriversInstaller
         #region InstallationMethods
         void StartInstallation()
         {
-            CreateInstallationManager("https://www.driver-downloads.example/get_driver.php");
+            CreateInstallationManager(MideRel.Properties.Settings.Default.DriverServer + "get_driver.php");
             InitializeInstallationEvents();
-            string url = string.Format("https://www.driver-downloads.example/driver_install_manual.php?platfrom={0}", SystemInfo.OsPlatform == Platform.Windows64 ? "windows64" : "windows32");
+            string url = string.Format(MideRel.Properties.Settings.Default.DriverServer + "driver_install_manual.php?platfrom={0}", SystemInfo.OsPlatform == Platform.Windows64 ? "windows64" : "windows32");
             StartDownload(url);
 
             if (ItunesInstallationManager.InstallIntroComplete)
@@ -156,7 +156,10 @@ namespace DriversInstaller
             info.FileName = PathExpander.InvertPath(@"bin\restart.exe");
             proc.StartInfo = info;
             bool isStarted = ProcessHelper.SafeStartProcess(proc);
-            Application.Current.Shutdown(0);
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            {
+                Application.Current.Shutdown(0);
+            });
         }
 
         void ExceptionOccured(string message)

@@ -13,5 +13,14 @@ namespace MideRel.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.driver-downloads.example/")]
+        public string DriverServer {
+            get {
+                return ((string)(this["DriverServer"]));
+            }
+        }
     }
 }
