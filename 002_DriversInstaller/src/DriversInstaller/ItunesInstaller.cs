@@ -69,12 +69,8 @@ namespace DriversInstaller
             {
                 using (var client = new HttpClient())
                 {
-                    List<string> packages = new List<string>();
-                    foreach (string line in client.GetStringAsync(uri).GetAwaiter().GetResult().Split('\n'))
-                    {
-                        if (line.Trim().Length > 0)
-                            packages.Add(line.Trim());
-                    }
+                    string manual = client.GetStringAsync(uri).GetAwaiter().GetResult();
+                    var packages = new List<string>(manual.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries));
                     InstallIntroComplete = true;
                     if (packages.Count == 0)
                     {
@@ -92,9 +88,10 @@ namespace DriversInstaller
                         {
                             step = string.Format("Unable to download {0}.", package);
                             var request = new HttpRequestMessage(HttpMethod.Get, _updateUrl + "?file=" + Uri.EscapeDataString(package));
-                            responses.Add(client.Send(request, HttpCompletionOption.ResponseHeadersRead));
-                            responses[responses.Count - 1].EnsureSuccessStatusCode();
-                            total += (ulong)(responses[responses.Count - 1].Content.Headers.ContentLength ?? 0);
+                            HttpResponseMessage response = client.Send(request, HttpCompletionOption.ResponseHeadersRead);
+                            responses.Add(response);
+                            response.EnsureSuccessStatusCode();
+                            total += (ulong)(response.Content.Headers.ContentLength ?? 0);
                         }
 
                         ulong done = 0;
