@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using App.Navigation;
 using Common.WinInterop.Helpers;
 using DriversInstaller;
@@ -115,7 +117,7 @@ namespace Tests
             });
 
             Assert.Contains("missing.msi", Assert.Single(issues).Discription);
-            Assert.NotNull(error);
+            Assert.Equal(HttpStatusCode.NotFound, Assert.IsType<HttpRequestException>(error).StatusCode);
             Assert.NotNull(occured);
             Assert.True(report && retry);
 

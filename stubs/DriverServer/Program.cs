@@ -35,13 +35,22 @@ while (true)
     {
         string name = Path.GetFileName(context.Request.QueryString["file"] ?? string.Empty);
         string file = Directory.GetDirectories(folder).Select(dir => Path.Combine(dir, name)).FirstOrDefault(File.Exists);
-        if (name.Length == 0 || file == null)
+        FileStream stream = null;
+        try
+        {
+            stream = name.Length == 0 || file == null ? null : File.OpenRead(file);
+        }
+        catch (IOException)
+        {
+            // a listed file that cannot be opened, such as a dangling link, is absent too
+        }
+        if (stream == null)
         {
             response.StatusCode = 404;
         }
         else
         {
-            using (FileStream stream = File.OpenRead(file))
+            using (stream)
             {
                 response.ContentLength64 = stream.Length;
                 stream.CopyTo(response.OutputStream);
