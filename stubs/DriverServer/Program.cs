@@ -38,7 +38,8 @@ while (true)
         FileStream stream = null;
         try
         {
-            stream = name.Length == 0 || file == null ? null : File.OpenRead(file);
+            if (name.Length > 0 && file != null)
+                stream = File.OpenRead(file);
         }
         catch (IOException)
         {
