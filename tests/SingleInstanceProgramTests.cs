@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Common.Core.WCFHelpers;
 using Common.WinInterop.SingleInstance;
@@ -75,6 +78,13 @@ namespace Tests
             firstRun.Start();
             Assert.True(first.Started.Wait(TimeSpan.FromSeconds(10)));
 
+            // a client that closes before its message is whole leaves the first instance listening
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, int.Parse(File.ReadAllText(Path.Combine(Path.GetTempPath(), id + "-Tests-ExecutionLock.lock.port"))));
+                client.GetStream().Write(BitConverter.GetBytes(2));
+            }
+
             var second = new Program(id);
             Assert.Equal(0, second.Run(new[] { "open", "file name" }));
 
@@ -97,6 +107,16 @@ namespace Tests
             next.Release.Set();
             next.Run(new string[0]);
             Assert.Equal("first", next.Ran);
+        }
+
+        [Fact]
+        public void DriversInstallerLogsAnUnhandledException()
+        {
+            var error = new InvalidOperationException("unhandled " + Guid.NewGuid());
+
+            Assert.True(new App.Navigation.SingleInstanceProgram().OnUnhandledException(error));
+
+            Assert.Contains(error.Message, File.ReadAllText(Path.Combine(App.Navigation.AppDirectories.WorkDirectoryPath, "logs", "errors.log")));
         }
     }
 }

@@ -141,21 +141,24 @@ namespace DriversInstaller
 
         void RestartMachine(bool restartRequired)
         {
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            if (restartRequired)
             {
-                statusText.Text = string.Format("You need to restart the system.");
-                WndwTitle = "Restarting the system.";
-                if (ItunesInstallationManager.InstallIntroComplete)
+                object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
                 {
-                    TaskbarProgress.SetTaskbarProgressState(Application.Current.MainWindow, TaskbarNativeTypes.TaskbarProgressState.Indeterminate);
-                }
-            });
+                    statusText.Text = string.Format("You need to restart the system.");
+                    WndwTitle = "Restarting the system.";
+                    if (ItunesInstallationManager.InstallIntroComplete)
+                    {
+                        TaskbarProgress.SetTaskbarProgressState(Application.Current.MainWindow, TaskbarNativeTypes.TaskbarProgressState.Indeterminate);
+                    }
+                });
 
-            Process proc = new Process();
-            ProcessStartInfo info = new ProcessStartInfo();
-            info.FileName = PathExpander.InvertPath(@"bin\restart.exe");
-            proc.StartInfo = info;
-            bool isStarted = ProcessHelper.SafeStartProcess(proc);
+                Process proc = new Process();
+                ProcessStartInfo info = new ProcessStartInfo();
+                info.FileName = PathExpander.InvertPath(@"bin\restart.exe");
+                proc.StartInfo = info;
+                bool isStarted = ProcessHelper.SafeStartProcess(proc);
+            }
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
                 Application.Current.Shutdown(0);

@@ -121,9 +121,18 @@ namespace Common.WinInterop.SingleInstance
                     using (var client = listener.AcceptTcpClient ())
                     using (var reader = new BinaryReader (client.GetStream ()))
                     {
-                        var args = new string[reader.ReadInt32 ()];
-                        for (int i = 0; i < args.Length; i++)
-                            args[i] = reader.ReadString ();
+                        string[] args;
+                        try
+                        {
+                            args = new string[reader.ReadInt32 ()];
+                            for (int i = 0; i < args.Length; i++)
+                                args[i] = reader.ReadString ();
+                        }
+                        catch (Exception ex) when (ex is IOException || ex is FormatException || ex is OverflowException)
+                        {
+                            // the other instance closed early or sent no whole message
+                            continue;
+                        }
                         OnExternalArgumentsArrived (args);
                     }
                 }

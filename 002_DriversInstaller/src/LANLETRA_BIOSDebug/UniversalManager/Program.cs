@@ -59,6 +59,7 @@ namespace App.Navigation
             var logDir = Path.Combine (AppDirectories.WorkDirectoryPath, "logs");
             if (!Directory.Exists (logDir))
                 Directory.CreateDirectory (logDir);
+            File.AppendAllText (Path.Combine (logDir, "errors.log"), DateTime.Now + " " + ex + Environment.NewLine);
 
             return true;
         }
