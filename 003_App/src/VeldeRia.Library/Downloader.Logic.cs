@@ -128,6 +128,7 @@ namespace App
 						catch
 						{
 							Dispose();
+							CompletionEvent.Set();
 							RaiseStatus("We cannot download this clip. The video is most likely listed as\n\t\t\t\t\t\t\t\t\tinappropriate on YouTube (based on it's age or content) and can only be downloaded-when\n\t\t\t\t\t\t\t\t\tconverting - with the option `Allow converting 'Adult' videos'. Please click abort below,\n\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and check this option, then try again.");
 							return;
 						}
@@ -138,6 +139,7 @@ namespace App
 						if (fileFormatData == null)
 						{
 							Dispose();
+							CompletionEvent.Set();
 							RaiseStatus("We cannot download the audio stream. Please click abort below,\n\t\t\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and disable the audio filter. This will allow to video stream\n\t\t\t\t\t\t\t\t\t\t\tto be downloaded without us getting blocked (for whatever reason). Then try again.");
 							return;
 						}
@@ -149,6 +151,7 @@ namespace App
 						if (fileFormatData2 == null)
 						{
 							Dispose();
+							CompletionEvent.Set();
 							RaiseStatus("We cannot download the video stream. Please click abort below,\n\t\t\t\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and disable the audio filter. This will allow to audio stream\n\t\t\t\t\t\t\t\t\t\t\t\tto be downloaded without us getting blocked (for whatever reason). Then try again.");
 							return;
 						}

@@ -43,6 +43,7 @@ namespace App
 
 		public void Dispose()
 		{
+			timer.Dispose();
 			Downloader.Dispose();
 		}
 

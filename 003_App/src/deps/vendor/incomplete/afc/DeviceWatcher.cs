@@ -27,28 +27,34 @@ namespace App
 
         public void Dispose()
         {
-            Timer.Dispose();
-            Timer = null;
-            Device = null;
-            TrustTappedCallback = null;
+            lock (this)
+            {
+                Timer.Dispose();
+                Timer = null;
+                Device = null;
+                TrustTappedCallback = null;
+            }
         }
 
         private void CheckTrustState(object state)
         {
-            if (MediaDevice.NotEquals(Device, null))
+            lock (this)
             {
-                if (!Device.IsDisconnected)
+                if (MediaDevice.NotEquals(Device, null))
                 {
-                    if (Device.CheckTrust())
+                    if (!Device.IsDisconnected)
                     {
-                        if (TrustTappedCallback != null)
+                        if (Device.CheckTrust())
                         {
-                            TrustTappedCallback(Device.DeviceId);
+                            if (TrustTappedCallback != null)
+                            {
+                                TrustTappedCallback(Device.DeviceId);
+                            }
                         }
-                    }
-                    else
-                    {
-                        var changed = Timer.Change(200, -1);
+                        else
+                        {
+                            var changed = Timer.Change(200, -1);
+                        }
                     }
                 }
             }
