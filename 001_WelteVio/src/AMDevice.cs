@@ -260,6 +260,7 @@ namespace App.Data
             t.Name = System.Windows.LocalizationHelper.GetLocalizedString("GDeviceMarshal");
             t.Start();
             bool asd = are.WaitOne();//wait for the initial dispatcher to spin up.
+            are.Dispose();
 
             //note that if the above throws at some point and is never set
             //our entire app will lock (since this is new threads basically)

@@ -21,7 +21,7 @@ namespace App.Data
 			Dictionary<long, IdRecord> records = new Dictionary<long, IdRecord>();
 			using (DbCommand command = connector.CreateCommand(StringTable.ReadString(17037), connection, transaction))
 			{
-				DbDataReader reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.ReadString(11526));
 				int textOrdinal = reader.GetOrdinal(StringTable.ReadString(17086));
 				while (reader.Read())
@@ -53,7 +53,7 @@ namespace App.Data
 			Dictionary<string, LookupRecord2> records = new Dictionary<string, LookupRecord2>();
 			using (DbCommand command = connector.CreateCommand(StringTable.ReadString(16948), connection, transaction))
 			{
-				DbDataReader reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				int keyOrdinal = reader.GetOrdinal(StringTable.ReadString(17019));
 				int valueOrdinal = reader.GetOrdinal(StringTable.ReadString(17026));
 				while (reader.Read())

@@ -44,6 +44,11 @@
                                             hostCertFile = firstStream;
                                             pendingDisconnect = secondStream;
                                         }
+                                        else
+                                        {
+                                            firstStream.Unlock();
+                                            client.CloseFile(firstStream);
+                                        }
                                     }
                                 }
 
@@ -75,7 +80,7 @@
 
             public void StartSession()
             {
-                InvokeOnDispatcher(this.StopSession);
+                InvokeOnDispatcher(new Common.Core.Func<bool>(this.TryStartSession));
             }
 
             public void StopSession()

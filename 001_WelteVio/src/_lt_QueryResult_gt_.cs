@@ -152,7 +152,7 @@ namespace App.Data {
         internal static System.Collections.Generic.Dictionary<long, Record> LoadAll(Database2 database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, Record> result = new System.Collections.Generic.Dictionary<long, Record>();
             using (System.Data.Common.DbCommand command = database.CreateCommand(StringTable.ReadString(18894), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int optionalLongOneOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int optionalLongTwoOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -287,7 +287,7 @@ namespace App.Data {
         internal static System.Collections.Generic.Dictionary<long, SummaryRecord2> LoadAll(Database2 database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, SummaryRecord2> result = new System.Collections.Generic.Dictionary<long, SummaryRecord2>();
             using (System.Data.Common.DbCommand command = database.CreateCommand(StringTable.ReadString(19429), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int optionalLongOneOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int optionalLongTwoOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -336,7 +336,7 @@ namespace App.Data {
         internal static System.Collections.Generic.Dictionary<long, AttachmentRecord2> LoadAll(Database2 database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, AttachmentRecord2> result = new System.Collections.Generic.Dictionary<long, AttachmentRecord2>();
             using (System.Data.Common.DbCommand command = database.CreateCommand(StringTable.ReadString(19474), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(19523));
                 int textOrdinal = reader.GetOrdinal(StringTable.ReadString(19542));
                 int blobOrdinal = reader.GetOrdinal(StringTable.ReadString(19555));

@@ -150,7 +150,7 @@ namespace App.Data {
         internal static Dictionary<long, DetailedRecord> LoadAllById(Database2 database, DbConnection connection, DbTransaction transaction = null) {
             Dictionary<long, DetailedRecord> result = new Dictionary<long, DetailedRecord>();
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(18894), connection, transaction)) {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int recordIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int firstCountOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int secondCountOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -283,7 +283,7 @@ namespace App.Data {
         internal static Dictionary<long, SummaryRecord> LoadAllById(Database2 database, DbConnection connection, DbTransaction transaction = null) {
             Dictionary<long, SummaryRecord> result = new Dictionary<long, SummaryRecord>();
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19429), connection, transaction)) {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int recordIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int firstCountOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int secondCountOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -330,7 +330,7 @@ namespace App.Data {
         internal static Dictionary<long, AttachmentRecord3> LoadAllById(Database2 database, DbConnection connection, DbTransaction transaction = null) {
             Dictionary<long, AttachmentRecord3> result = new Dictionary<long, AttachmentRecord3>();
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19474), connection, transaction)) {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int attachmentIdOrdinal = reader.GetOrdinal(StringTable.ReadString(19523));
                 int attachmentNameOrdinal = reader.GetOrdinal(StringTable.ReadString(19542));
                 int attachmentDataOrdinal = reader.GetOrdinal(StringTable.ReadString(19555));
@@ -379,7 +379,7 @@ namespace App.Data {
         internal static Dictionary<long, RangeRecord> LoadAllById(Database2 database, DbConnection connection, DbTransaction transaction = null) {
             Dictionary<long, RangeRecord> result = new Dictionary<long, RangeRecord>();
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19570), connection, transaction)) {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int sequenceOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int labelOrdinal = reader.GetOrdinal(StringTable.ReadString(19623));
                 int minimumOrdinal = reader.GetOrdinal(StringTable.ReadString(19636));

@@ -96,7 +96,8 @@ namespace App.Data
         public override bool Equals(object obj)
         {
             DeviceInfo other = obj as DeviceInfo;
-            return !object.ReferenceEquals(other, null) && other.GetHashCode() == this.GetHashCode();
+            return !object.ReferenceEquals(other, null) && other.primaryHandle.DangerousGetHandle() == this.primaryHandle.DangerousGetHandle() &&
+                other.fallbackHandle.DangerousGetHandle() == this.fallbackHandle.DangerousGetHandle();
         }
 
         private void ComputeHashCode()

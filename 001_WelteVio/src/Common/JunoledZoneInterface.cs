@@ -280,7 +280,7 @@ namespace App.Data {
                 string tagComment = FilterTagValue(file.Tag.Comment, encoding);
 
 
-                title = string.IsNullOrEmpty(file.Tag.Title) ? source.title : tagTitle;
+                title = source.title ?? tagTitle;
                 titleSort = ChooseSortValue(source.title, source.titleSort, tagTitle, tagTitleSort);
                 album = source.album ?? tagAlbum;
                 albumSort = ChooseSortValue(source.album, source.albumSort, tagAlbum, tagAlbumSort);

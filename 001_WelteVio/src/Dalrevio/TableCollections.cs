@@ -39,7 +39,7 @@ internal sealed class MetricRecord
 		StringTable.ReadString(18427),
 		connection, transaction))
 		{
-			var reader = command.ExecuteReader();
+			using var reader = command.ExecuteReader();
 			var idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
 			var minValueOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
 			var maxValueOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -123,7 +123,7 @@ internal sealed class ExtendedMetricRecord
 		StringTable.ReadString(18524),
 		connection, transaction))
 		{
-			var reader = command.ExecuteReader();
+			using var reader = command.ExecuteReader();
 			var idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
 			var minValueOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
 			var maxValueOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -205,7 +205,7 @@ internal sealed class LinkRecord
 		StringTable.ReadString(20282),
 		connection, transaction))
 		{
-			var reader = command.ExecuteReader();
+			using var reader = command.ExecuteReader();
 			var leftIdOrdinal = reader.GetOrdinal(StringTable.ReadString(20337));
 			var rightIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17317));
 			var weightOrdinal = reader.GetOrdinal(StringTable.ReadString(20356));
@@ -248,7 +248,7 @@ internal sealed class SpanRecord
 		StringTable.ReadString(20383),
 		connection, transaction))
 		{
-			var reader = command.ExecuteReader();
+			using var reader = command.ExecuteReader();
 			var sourceIdOrdinal = reader.GetOrdinal(StringTable.ReadString(20430));
 			var targetIdOrdinal = reader.GetOrdinal(StringTable.ReadString(20449));
 			var spanOrdinal = reader.GetOrdinal(StringTable.ReadString(20470));

@@ -51,7 +51,7 @@ namespace App.Data
             
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19570), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int nameOrdinal = reader.GetOrdinal(StringTable.ReadString(19623));
@@ -197,7 +197,7 @@ namespace App.Data
             
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19662), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int firstOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
@@ -319,7 +319,7 @@ namespace App.Data
             
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19784), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 
                 int leftOrdinal = reader.GetOrdinal(StringTable.ReadString(19841));
                 int rightOrdinal = reader.GetOrdinal(StringTable.ReadString(17317));
@@ -387,7 +387,7 @@ namespace App.Data
             
             using (DbCommand command = database.CreateCommand(StringTable.ReadString(19891), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 
                 int leftOrdinal = reader.GetOrdinal(StringTable.ReadString(19940));
                 int rightOrdinal = reader.GetOrdinal(StringTable.ReadString(19961));

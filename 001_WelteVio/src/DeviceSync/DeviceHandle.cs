@@ -20,7 +20,7 @@ namespace App.Data
 
 		protected override bool ReleaseHandle()
 		{
-			if (!IsInvalid && !IsClosed)
+			if (!IsInvalid)
 			{
 				try
 				{

@@ -150,7 +150,10 @@ namespace App.Data
 			{
 				result = new NotificationProxy(device, handle);
 				if (AMDSecureListenForNotifications(handle, result.callback, IntPtr.Zero) != 0)
+				{
+					result.ShutdownCore();
 					result = null;
+				}
 			}
 			else
 			{

@@ -17,7 +17,7 @@ namespace App.Data {
         internal static Dictionary<Int64, BlobEntry> LoadBlobEntries(DatabaseConnector connector, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             Dictionary<Int64, BlobEntry> result = new Dictionary<Int64, BlobEntry>();
             using (var command = connector.CreateCommand(StringTable.ReadString(9528), connection, transaction)) {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(9583)); int startOffsetOrdinal = reader.GetOrdinal(StringTable.ReadString(9588)); int endOffsetOrdinal = reader.GetOrdinal(StringTable.ReadString(9603)); int revisionOrdinal = reader.GetOrdinal(StringTable.ReadString(9642)); int payloadOrdinal = reader.GetOrdinal(StringTable.ReadString(9673));
                 while (reader.Read()) {
                     var entry = new BlobEntry();

@@ -23,7 +23,7 @@ namespace App.Data {
         internal static Dictionary<Int64, DocumentRecord3> LoadDocuments(DatabaseConnector connector, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             Dictionary<Int64, DocumentRecord3> result = new Dictionary<Int64, DocumentRecord3>();
             using (var command = connector.CreateCommand(StringTable.ReadString(9682), connection, transaction)) {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(9733)); int summaryOrdinal = reader.GetOrdinal(StringTable.ReadString(9764)); int titleOrdinal = reader.GetOrdinal(StringTable.ReadString(9787)); int keywordsOrdinal = reader.GetOrdinal(StringTable.ReadString(9820)); int authorOrdinal = reader.GetOrdinal(StringTable.ReadString(9843)); int contentOrdinal = reader.GetOrdinal(StringTable.ReadString(9876)); int createdOrdinal = reader.GetOrdinal(StringTable.ReadString(9901)); int modifiedOrdinal = reader.GetOrdinal(StringTable.ReadString(9926));
                 while (reader.Read()) {
                     var document = new DocumentRecord3();

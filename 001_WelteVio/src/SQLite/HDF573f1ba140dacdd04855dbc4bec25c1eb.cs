@@ -13,7 +13,7 @@ namespace App.Data {
         internal static Dictionary<Int64, CounterRecord> LoadCounters(DatabaseConnector connector, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             Dictionary<Int64, CounterRecord> result = new Dictionary<Int64, CounterRecord>();
             using (var command = connector.CreateCommand(StringTable.ReadString(9973), connection, transaction)) {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(10014)); int countOrdinal = reader.GetOrdinal(StringTable.ReadString(10031)); int labelOrdinal = reader.GetOrdinal(StringTable.ReadString(10048));
                 while (reader.Read()) {
                     var counter = new CounterRecord();

@@ -19,7 +19,7 @@ namespace App.Data {
         internal static Dictionary<Int64, ItemRecord2> LoadItems(DatabaseConnector connector, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             Dictionary<Int64, ItemRecord2> result = new Dictionary<Int64, ItemRecord2>();
             using (var command = connector.CreateCommand(StringTable.ReadString(10158), connection, transaction)) {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(10203)); int titleOrdinal = reader.GetOrdinal(StringTable.ReadString(10228)); int descriptionOrdinal = reader.GetOrdinal(StringTable.ReadString(10245)); int contentOrdinal = reader.GetOrdinal(StringTable.ReadString(9876)); int createdOrdinal = reader.GetOrdinal(StringTable.ReadString(9901)); int modifiedOrdinal = reader.GetOrdinal(StringTable.ReadString(9926));
                 while (reader.Read()) {
                     var item = new ItemRecord2();

@@ -23,7 +23,7 @@ namespace App.Data {
         internal static Dictionary<Int64, ArchiveRecord2> LoadArchives(DatabaseConnector connector, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             Dictionary<Int64, ArchiveRecord2> result = new Dictionary<Int64, ArchiveRecord2>();
             using (var command = connector.CreateCommand(StringTable.ReadString(10272), connection, transaction)) {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(10315)); int startDateOrdinal = reader.GetOrdinal(StringTable.ReadString(10328)); int codeOrdinal = reader.GetOrdinal(StringTable.ReadString(10371)); int endDateOrdinal = reader.GetOrdinal(StringTable.ReadString(10404)); int expiryDateOrdinal = reader.GetOrdinal(StringTable.ReadString(10433)); int labelOrdinal = reader.GetOrdinal(StringTable.ReadString(10468)); int headerOrdinal = reader.GetOrdinal(StringTable.ReadString(10491)); int bodyOrdinal = reader.GetOrdinal(StringTable.ReadString(10498));
                 while (reader.Read()) {
                     var archive = new ArchiveRecord2();

@@ -11,7 +11,7 @@ namespace App.Data {
         internal static Dictionary<Int64, NameRecord2> LoadNames(DatabaseConnector connector, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             Dictionary<Int64, NameRecord2> result = new Dictionary<Int64, NameRecord2>();
             using (var command = connector.CreateCommand(StringTable.ReadString(10061), connection, transaction)) {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(10116)); int nameOrdinal = reader.GetOrdinal(StringTable.ReadString(10149));
                 while (reader.Read()) {
                     var record = new NameRecord2();

@@ -29,7 +29,7 @@ namespace App.Data
 
             using (DbCommand cmd = command.CreateCommand(StringTable.ReadString(10505), connection, tx))
             {
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 int o0 = reader.GetOrdinal(StringTable.ReadString(10568));
                 int o1 = reader.GetOrdinal(StringTable.ReadString(10581));
 
@@ -103,7 +103,7 @@ namespace App.Data
 
             using (DbCommand cmd = command.CreateCommand(StringTable.ReadString(10594), connection, tx))
             {
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 int o0 = reader.GetOrdinal(StringTable.ReadString(10633));
                 int o1 = reader.GetOrdinal(StringTable.ReadString(10652));
                 int o2 = reader.GetOrdinal(StringTable.ReadString(10663));
@@ -276,7 +276,7 @@ namespace App.Data
 
             using (DbCommand cmd = command.CreateCommand(StringTable.ReadString(10850), connection, tx))
             {
-                var reader = cmd.ExecuteReader();
+                using var reader = cmd.ExecuteReader();
                 int o0 = reader.GetOrdinal(StringTable.ReadString(10014));
                 int o1 = reader.GetOrdinal(StringTable.ReadString(10887));
                 int o2 = reader.GetOrdinal(StringTable.ReadString(10908));

@@ -430,12 +430,11 @@ namespace App.Data {
                             && (artworkList != null))) {
                     try {
                         MemoryStream buffer = new MemoryStream();
-                        source.CopyFrom(buffer, 4096, false);
+                        bool read = source.CopyTo(buffer, 4096, false);
                         using (BinaryWriter writer = new BinaryWriter(buffer)) {
                             artworkList.UpdateMaxArtworkId(writer);
-                            target.CopyTo(buffer, 4096, true);
+                            result = read && target.CopyFrom(buffer, 4096, true);
                             target.CanFlush();
-                            result = true;
                         }
                     }
                     catch (Exception) {

@@ -15,7 +15,7 @@ namespace App.Data {
             return stream;
         }
         public override long GetLength() {
-            return _position;
+            return _length;
         }
         public override bool SeekPosition(long offset, IO::SeekOrigin origin) {
             bool result;

@@ -214,7 +214,7 @@ namespace App.Data
 			using ( var command = connector.CreateCommand(
 				StringTable.ReadString(14242), connection , transaction ) )
 			{
-				DbDataReader r = command.ExecuteReader();
+				using DbDataReader r = command.ExecuteReader();
 				int idOrdinal = r.GetOrdinal(StringTable.ReadString(10014));
 				int titleOrdinal = r.GetOrdinal(StringTable.ReadString(14291));
 				int sortTitleOrdinal = r.GetOrdinal(StringTable.ReadString(14302));

@@ -21,6 +21,7 @@ namespace App.Data
 
         public void RunAll(SyncTask[] tasks)
         {
+            waitHandles.Clear();
             for (Int32 i = 0; i < tasks.Length; i++)
             {
                 StartTask(tasks[i]);

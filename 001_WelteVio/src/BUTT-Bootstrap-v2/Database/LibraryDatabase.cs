@@ -38,7 +38,7 @@ namespace App.Data
         private bool Load()
         {
             bool loaded = false;
-            System.Data.Common.DbConnection connection = connector.OpenConnection();
+            using System.Data.Common.DbConnection connection = connector.OpenConnection();
             if (connection != null)
             {
                 using (System.Data.Common.DbTransaction transaction = connection.BeginTransaction())

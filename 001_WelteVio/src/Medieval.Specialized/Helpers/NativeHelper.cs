@@ -178,10 +178,10 @@ namespace App.Data
                 try
                 {
                     int length = CFStringGetLength(cfString);
-                    buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(length * 2 + 1);
+                    buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(length * 3 + 1);
                     if (MobileDeviceEnvironment.ProcessPlatform == Platform.X64)
                     {
-                        int converted = CFStringGetBytes(cfString, new Int64Range2 { Length = length, Location = 0 }, StringEncoding.Utf8, 95, false, buffer, length * 2 + 1, out int usedLength);
+                        int converted = CFStringGetBytes(cfString, new Int64Range2 { Length = length, Location = 0 }, StringEncoding.Utf8, 95, false, buffer, length * 3 + 1, out int usedLength);
                         if (converted > 0)
                         {
                             byte[] bytes = new byte[usedLength];
@@ -191,7 +191,7 @@ namespace App.Data
                     }
                     else if (MobileDeviceEnvironment.ProcessPlatform == Platform.X86)
                     {
-                        int converted32 = CFStringGetBytes(cfString, new Int32Range { Length = length, Location = 0 }, StringEncoding.Utf8, 95, false, buffer, length * 2 + 1, out int usedLength32);
+                        int converted32 = CFStringGetBytes(cfString, new Int32Range { Length = length, Location = 0 }, StringEncoding.Utf8, 95, false, buffer, length * 3 + 1, out int usedLength32);
                         if (converted32 > 0)
                         {
                             byte[] bytes32 = new byte[usedLength32];
@@ -232,7 +232,7 @@ namespace App.Data
 				try
 				{
 					int length = CFStringGetLength(cfString);
-					int bufferSize = length * 2 + 1;
+					int bufferSize = length * 3 + 1;
 					buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(bufferSize);
 					if (CFStringGetCString(cfString, buffer, bufferSize, StringEncoding.Utf8))
 					{
@@ -275,8 +275,8 @@ namespace App.Data
 				try
 				{
 					int length = CFStringGetLength(cfString);
-					buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(length * 2 + 1);
-					if (CFStringGetCString(cfString, buffer, length * 2 + 1, StringEncoding.Utf8))
+					buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(length * 3 + 1);
+					if (CFStringGetCString(cfString, buffer, length * 3 + 1, StringEncoding.Utf8))
 					{
 						result = StringFromNativeUtf8(buffer, -1);
 					}

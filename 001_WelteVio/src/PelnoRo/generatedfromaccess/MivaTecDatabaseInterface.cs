@@ -150,7 +150,7 @@ namespace App.Data {
         internal static System.Collections.Generic.Dictionary<long, ItemRecord> LoadAll(Database2 database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, ItemRecord> result = new System.Collections.Generic.Dictionary<long, ItemRecord>();
             using (System.Data.Common.DbCommand command = database.CreateCommand(StringTable.ReadString(17487), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int parentIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int prevIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
@@ -434,12 +434,12 @@ namespace App.Data {
         internal static System.Collections.Generic.Dictionary<long, ItemSummary> LoadAll(Database2 database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, ItemSummary> result = new System.Collections.Generic.Dictionary<long, ItemSummary>();
             using (System.Data.Common.DbCommand command = database.CreateCommand(StringTable.ReadString(18190), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int parentIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int prevIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));
                 int scoreOrdinal = reader.GetOrdinal(StringTable.ReadString(18241));
-                int positionOrdinal = reader.GetOrdinal(StringTable.ReadString(17972));
+                int positionOrdinal = reader.GetOrdinal(StringTable.ReadString(17871));
                 int weightOrdinal = reader.GetOrdinal(StringTable.ReadString(20238));
                 int countOrdinal = reader.GetOrdinal(StringTable.ReadString(18264));
                 int titleOrdinal = reader.GetOrdinal(StringTable.ReadString(18287));
@@ -576,7 +576,7 @@ namespace App.Data {
         internal static System.Collections.Generic.Dictionary<long, ItemLink> LoadAll(Database2 database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, ItemLink> result = new System.Collections.Generic.Dictionary<long, ItemLink>();
             using (System.Data.Common.DbCommand command = database.CreateCommand(StringTable.ReadString(18341), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int parentIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int prevIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));

@@ -50,7 +50,7 @@ namespace App.Data
             Dictionary<long, Category> categories = new Dictionary<long, Category>();
             using (var command = database.CreateCommand(StringTable.ReadString(19570), connection, transaction))
             {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var idOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 var nameOrdinal = reader.GetOrdinal(StringTable.ReadString(19623));
                 var parentIdOrdinal = reader.GetOrdinal(StringTable.ReadString(19636));

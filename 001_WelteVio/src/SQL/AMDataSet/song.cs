@@ -130,7 +130,7 @@ namespace App.Data
             Dictionary<long, CatalogItem> items = new Dictionary<long, CatalogItem>();
             using (var command = database.CreateCommand(StringTable.ReadString(19662), connection, transaction))
             {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 var parentIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 var categoryIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));

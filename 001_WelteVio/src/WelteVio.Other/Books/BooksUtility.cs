@@ -62,7 +62,7 @@ namespace App.Data
 										string path;
 										if ((path = filepath as string) != null)
 										{
-											string fullPath = BookSyncService.BooksFolder + path;
+											string fullPath = BookSyncService.BooksFolder + "/" + path;
 											if (BookSyncService.FindBooksTypeFromFilePath(fullPath, fileSystem, out type))
 											{
 												if (type != Visibility.Locked)
@@ -110,6 +110,7 @@ namespace App.Data
 						}
 					}
 				}
+				fileSystem.CloseFile(stream);
 			}
 
 			List<string> iBooksFilePaths = fileSystem.ListDirectory(BooksFolder);
@@ -118,8 +119,8 @@ namespace App.Data
 				CancelationObject pack = new CancelationObject();
 				for (int i = 0; i < iBooksFilePaths.Count; i++)
 				{
-					string iBooksFilePath = BookSyncService.BooksFolder + iBooksFilePaths[i];
-					if (iBooksFilePath.Equals(iTunesBooksFilePath, StringComparison.OrdinalIgnoreCase))
+					string iBooksFilePath = BookSyncService.BooksFolder + "/" + iBooksFilePaths[i];
+					if (iBooksFilePath.Equals(PurchasesFolder, StringComparison.OrdinalIgnoreCase))
 						continue;
 
 					if (booksInfo.FindEntry(f => f.SourcePath.Equals(iBooksFilePath, StringComparison.OrdinalIgnoreCase)) == null)
@@ -148,7 +149,7 @@ namespace App.Data
 							if (type != Visibility.Locked)
 							{
 								Dictionary<string, string> info = fileSystem.GetFileInfo(itunesFile.SourceFileName);
-								length = itunesFile.DurationTicks;
+								length = (long)AfcClient.GetFileSize(info);
 								writeDate = AfcClient.GetModifiedTime(info);
 								content = null;
 							}
@@ -299,18 +300,18 @@ namespace App.Data
 			{
 				Guid guid = Guid.NewGuid();
 				string lastFolder = guid.ToString() + ".pdf";
-				newAFCFilePath = BookSyncService.BooksFolder + lastFolder;
+				newAFCFilePath = BookSyncService.BooksFolder + "/" + lastFolder;
 			}
 			else if (type == Visibility.Visible)
 			{
 				Guid guid2 = Guid.NewGuid();
 				string lastFolder2 = guid2.ToString() + ".iBook";
-				newAFCFilePath = BookSyncService.BooksFolder + lastFolder2;
+				newAFCFilePath = BookSyncService.BooksFolder + "/" + lastFolder2;
 			}
 			else
 			{
 				string lastFolder3 = Guid.NewGuid().ToString() + Path.GetExtension(filePath);
-				newAFCFilePath = BookSyncService.BooksFolder + lastFolder3;
+				newAFCFilePath = BookSyncService.BooksFolder + "/" + lastFolder3;
 			}
 			return newAFCFilePath;
 		}
@@ -487,9 +488,10 @@ namespace App.Data
 			Dictionary<object, object> dictionary = new Dictionary<object, object>();
 			dictionary["Purchases"] = updatedFilesDictionary;
 			AfcFileStream IPurchaseStream;
-			if ((IPurchaseStream = fileSystem.OpenFile(BookSyncService.iTunesBooksFilePath, FileAccess.Write, FileShare.ReadWrite, FileMode.Open)) != null)
+			if ((IPurchaseStream = fileSystem.OpenFile(BookSyncService.iTunesBooksFilePath, FileAccess.Write, FileShare.ReadWrite, FileMode.Create)) != null)
 			{
 				result = (NativeBridge.WritePropertyListToStream(IPurchaseStream, dictionary, false) && fileSystem.RenameFile(BookSyncService.iTunesBooksFilePath, BookSyncService.iTunesBooksFilePath));
+				fileSystem.CloseFile(IPurchaseStream);
 			}
 			else
 			{

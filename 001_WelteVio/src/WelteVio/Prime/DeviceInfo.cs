@@ -30,6 +30,7 @@ namespace App.Data
                     }
                     else
                     {
+                        if (stream != null) client.CloseFile(stream);
                         stream =
                             client.OpenFile(
                                 StringTable.ReadString(1195), FileAccess.Read, FileShare.ReadWrite,
@@ -39,6 +40,7 @@ namespace App.Data
 
                     if (!hasData)
                     {
+                        if (stream != null) client.CloseFile(stream);
                         stream =
                             client.OpenFile(
                                 StringTable.ReadString(1132), FileAccess.ReadWrite,
@@ -71,6 +73,7 @@ namespace App.Data
                         finally
                         {
                             if (resource != null) resource.Close();
+                            if (!hasData && stream != null) client.CloseFile(stream);
                         }
                     }
 

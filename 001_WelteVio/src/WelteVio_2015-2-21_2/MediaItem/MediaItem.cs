@@ -154,7 +154,7 @@ namespace App.Data
                 TracksSection section = (directory == null) ? null : directory.FindParentFolder();
                 TracksSectionType sectionType = (section != null) ? section.SectionType : TracksSectionType.Unknown;
                 List<TracksSectionType> list = root.SupportedSectionTypes;
-                if (!list.Contains(sectionType) && MediaLibraryUtil.HasSectionExtension(filePath, sectionType))
+                if (list.Contains(sectionType) && MediaLibraryUtil.HasSectionExtension(filePath, sectionType))
                 {
                     string name = System.IO.Path.GetFileNameWithoutExtension(filePath);
                     string sourcePath = MediaLibraryUtil.CreateTempPath(filePath, sectionType);
@@ -274,11 +274,11 @@ namespace App.Data
                             result = new TrackMetadata(metadata, file);
                             if ((this._tvEpisode != null) && !this._tvEpisode.IsNameGenerated)
                             {
-                                if (string.IsNullOrEmpty(this._title))
+                                if (!string.IsNullOrEmpty(this._title))
                                 {
                                     result.SetAlbum(this._title);
                                 }
-                                if (string.IsNullOrEmpty(this._albumArtistName))
+                                if (!string.IsNullOrEmpty(this._albumArtistName))
                                 {
                                     result.SetAlbumArtist(this._albumArtistName);
                                     result.SetArtist(this._albumArtistName);

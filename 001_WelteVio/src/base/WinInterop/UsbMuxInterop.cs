@@ -221,6 +221,9 @@ namespace App.Data {
             return device.InvokeOnDispatcher(new Common.Core.Func<System.Collections.Generic.Dictionary<string, string>, string>(GetFileInfoCore), path);
         }
         private System.Collections.Generic.Dictionary<string, string> GetFileInfoCore(string path) {
+            return GetFileInfoCore(path, 0);
+        }
+        private System.Collections.Generic.Dictionary<string, string> GetFileInfoCore(string path, int linkDepth) {
             System.Collections.Generic.Dictionary<string, string> result = null;
             nint pathRef = NativeBridge.CreateStringRef(path);
             nint operation = AFCOperationCreateGetFileInfo(System.IntPtr.Zero, pathRef, System.IntPtr.Zero);
@@ -239,9 +242,10 @@ namespace App.Data {
                             }
                         }
                         if (result.TryGetValue(StringTable.ReadString(21399), out fileType)) {
-                            if (fileType == StringTable.ReadString(21414)) {
+                            // a link is followed as deep as Linux follows links in one lookup, so that a cycle ends
+                            if (fileType == StringTable.ReadString(21414) && linkDepth < 40) {
                                 if (result.TryGetValue(StringTable.ReadString(21429), out linkTarget)) {
-                                    result = GetFileInfoCore(linkTarget);
+                                    result = GetFileInfoCore(linkTarget, linkDepth + 1);
                                     if (result != null) {
                                         if (!result.ContainsKey(StringTable.ReadString(21450))) {
                                             result.Add(StringTable.ReadString(21450), linkTarget);
@@ -329,10 +333,11 @@ namespace App.Data {
                 while (index < entries.Count && success != false) {
                     string entryPath = path + StringTable.ReadString(6438) + entries[index];
                     System.Collections.Generic.Dictionary<string, string> info = GetFileInfoCore(entryPath);
-                    if (IsDirectoryInfo(info)) {
+                    // a link to a directory is removed itself, not emptied
+                    if (IsDirectoryInfo(info) && !info.ContainsKey(StringTable.ReadString(21450))) {
                         success &= DeleteDirectoryTreeCore(entryPath);
                     } else {
-                        if (IsRegularFileInfo(info)) {
+                        if (IsRegularFileInfo(info) || IsDirectoryInfo(info)) {
                             success &= DeleteFileCore(entryPath);
                         }
                     }

@@ -96,7 +96,7 @@ namespace App.Data
       Dictionary<Int64, DeviceRecord> result = new Dictionary<Int64, DeviceRecord>();
       using (DbCommand command = database.CreateCommand(StringTable.ReadString(20798), connection, transaction))
       {
-        DbDataReader reader = command.ExecuteReader();
+        using DbDataReader reader = command.ExecuteReader();
         Int32 idOrdinal = reader.GetOrdinal(StringTable.ReadString(20548));
         Int32 sizeOrdinal = reader.GetOrdinal(StringTable.ReadString(20837));
         Int32 nameOrdinal = reader.GetOrdinal(StringTable.ReadString(14291));

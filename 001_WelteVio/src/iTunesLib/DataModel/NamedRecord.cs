@@ -24,7 +24,7 @@ namespace App.Data
       Dictionary<Int64, NamedRecord> result = new Dictionary<Int64, NamedRecord>();
       using (DbCommand command = database.CreateCommand(StringTable.ReadString(21154), connection, transaction))
       {
-        DbDataReader reader = command.ExecuteReader();
+        using DbDataReader reader = command.ExecuteReader();
         Int32 idOrdinal = reader.GetOrdinal(StringTable.ReadString(20548));
         Int32 nameOrdinal = reader.GetOrdinal(StringTable.ReadString(14291));
         while (reader.Read())

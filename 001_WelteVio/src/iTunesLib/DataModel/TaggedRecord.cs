@@ -30,7 +30,7 @@ namespace App.Data
       Dictionary<Int64, TaggedRecord> result = new Dictionary<Int64, TaggedRecord>();
       using (DbCommand command = database.CreateCommand(StringTable.ReadString(21197), connection, transaction))
       {
-        DbDataReader reader = command.ExecuteReader();
+        using DbDataReader reader = command.ExecuteReader();
         Int32 idOrdinal = reader.GetOrdinal(StringTable.ReadString(20548));
         Int32 tagOrdinal = reader.GetOrdinal(StringTable.ReadString(21116));
         Int32 payloadOrdinal = reader.GetOrdinal(StringTable.ReadString(17026));

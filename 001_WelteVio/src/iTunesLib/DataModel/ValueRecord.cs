@@ -42,7 +42,7 @@ namespace App.Data
       Dictionary<Int64, ValueRecord> result = new Dictionary<Int64, ValueRecord>();
       using (DbCommand command = database.CreateCommand(StringTable.ReadString(21044), connection, transaction))
       {
-        DbDataReader reader = command.ExecuteReader();
+        using DbDataReader reader = command.ExecuteReader();
         Int32 idOrdinal = reader.GetOrdinal(StringTable.ReadString(20548));
         Int32 startOrdinal = reader.GetOrdinal(StringTable.ReadString(21095));
         Int32 endOrdinal = reader.GetOrdinal(StringTable.ReadString(21116));

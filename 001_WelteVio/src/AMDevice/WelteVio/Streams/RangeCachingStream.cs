@@ -111,7 +111,7 @@ namespace App.Data
                     }
                     else
                     {
-                        array2 = new byte[requested.To - num];
+                        return null;
                     }
                     Array.Copy(array2, 0L, array, num - position, (long)array2.Length);
                     num = requested.To;
@@ -146,7 +146,8 @@ namespace App.Data
                             }
                             else
                             {
-                                array = new byte[num - position];
+                                // the caller reads the rest from the device, or fails
+                                return position;
                             }
                             Array.Copy(array, 0L, buffer, position - requested.From, array.LongLength);
                             position = num;
@@ -158,7 +159,7 @@ namespace App.Data
                             source.Position = num;
                         }
                         int num4 = source.Read(buffer, (int)num2, (int)num3);
-                        position += num3;
+                        position = Math.Max(position, num + num3);
                     }
                     finally
                     {
@@ -201,9 +202,12 @@ namespace App.Data
                 this.SpillToFile();
             }
             long from = chunk.Range.From;
-            if (this.cacheStream.Length < from)
+            lock (this.cacheStream)
             {
-                this.cacheStream.SetLength(from);
+                if (this.cacheStream.Length < from)
+                {
+                    this.cacheStream.SetLength(from);
+                }
             }
             if (this.IsSpilled && this.spillLength > chunk.Range.From)
             {

@@ -37,7 +37,7 @@ namespace App.Data
 			Dictionary<long, AttachmentRecord> dictionary = new Dictionary<long, AttachmentRecord>();
 			using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(19474), connection, transaction))
 			{
-				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 				int ordinal = dbDataReader.GetOrdinal(StringTable.ReadString(19523));
 				int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(19542));
 				int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(19555));

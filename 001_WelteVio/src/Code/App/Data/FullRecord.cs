@@ -205,7 +205,7 @@ namespace App.Data
 			Dictionary<long, FullRecord> dictionary = new Dictionary<long, FullRecord>();
 			using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(18894), connection, transaction))
 			{
-				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 				int ordinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
 				int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
 				int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));

@@ -45,7 +45,7 @@ namespace App.Data
 			Dictionary<long, SummaryRecord3> dictionary = new Dictionary<long, SummaryRecord3>();
 			using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(19429), connection, transaction))
 			{
-				DbDataReader dbDataReader = dbCommand.ExecuteReader();
+				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
 				int ordinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
 				int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
 				int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));

@@ -60,7 +60,7 @@ namespace App.Data
       Dictionary<long, ItemLinkRecord> dictionary = new Dictionary<long, ItemLinkRecord>();
       using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(18341), connection, transaction))
       {
-        DbDataReader dbDataReader = dbCommand.ExecuteReader();
+        using DbDataReader dbDataReader = dbCommand.ExecuteReader();
         int ordinal1 = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
         int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
         int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));

@@ -196,7 +196,7 @@ namespace App.Data
       Dictionary<long, ItemRecord3> dictionary = new Dictionary<long, ItemRecord3>();
       using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(17487), connection, transaction))
       {
-        DbDataReader dbDataReader = dbCommand.ExecuteReader();
+        using DbDataReader dbDataReader = dbCommand.ExecuteReader();
         int ordinal1 = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
         int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
         int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));

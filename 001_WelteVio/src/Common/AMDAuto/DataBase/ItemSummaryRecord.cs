@@ -96,7 +96,7 @@ namespace App.Data
       Dictionary<long, ItemSummaryRecord> dictionary = new Dictionary<long, ItemSummaryRecord>();
       using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(18190), connection, transaction))
       {
-        DbDataReader dbDataReader = dbCommand.ExecuteReader();
+        using DbDataReader dbDataReader = dbCommand.ExecuteReader();
         int ordinal1 = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
         int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
         int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));

@@ -154,7 +154,7 @@ namespace App.Data
         }
         public virtual long GetLength()
         {
-            return this.client.Device.InvokeOnDispatcher<long>(this.GetPosition);
+            return this.client.Device.InvokeOnDispatcher<long>(this.GetLengthFromEnd);
         }
         private long GetPosition()
         {

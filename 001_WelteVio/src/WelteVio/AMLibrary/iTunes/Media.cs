@@ -25,7 +25,7 @@ namespace App.Data
 
             using (DbCommand cmd = db.CreateCommand(StringTable.ReadString(17371), conn, tran))
             {
-                DbDataReader reader = cmd.ExecuteReader();
+                using DbDataReader reader = cmd.ExecuteReader();
                 int indexPidHigh = reader.GetOrdinal(StringTable.ReadString(17418));
                 int indexPidLow = reader.GetOrdinal(StringTable.ReadString(17437));
                 int indexStoreIndex = reader.GetOrdinal(StringTable.ReadString(17458));

@@ -152,7 +152,7 @@ namespace App.Data
             System.Collections.Generic.Dictionary<long, DbRecord> ret = new System.Collections.Generic.Dictionary<long, DbRecord>();
             using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.ReadString(18524), connection, transaction))
             {
-                System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                 int priceOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                 int discountOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));

@@ -570,6 +570,7 @@ namespace App.Data
                                     {
                                         track.SignalCompleted(true);
                                         bool removed = RemoveChild(track);
+                                        if (removed) i--;
                                     }
                                 }
                             }

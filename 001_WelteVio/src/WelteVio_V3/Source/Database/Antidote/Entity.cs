@@ -88,7 +88,7 @@ namespace App.Data
                     System.Collections.Generic.Dictionary<Int64, ArchiveRecord> result = new System.Collections.Generic.Dictionary<Int64, ArchiveRecord>();
                     using (DbCommand command  = database.CreateCommand(StringTable.ReadString(18427), connection, transaction))
                     {
-                            DbDataReader reader = command.ExecuteReader();
+                            using DbDataReader reader = command.ExecuteReader();
                             int recordIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                             int firstOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                             int secondOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));

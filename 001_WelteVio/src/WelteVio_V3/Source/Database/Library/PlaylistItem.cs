@@ -63,7 +63,7 @@ namespace App.Data
                     System.Collections.Generic.Dictionary<Int64, BasicRecord> result = new System.Collections.Generic.Dictionary<Int64, BasicRecord>();
                     using (System.Data.Common.DbCommand command  = database.CreateCommand(StringTable.ReadString(18341), connection, transaction))
                     {
-                            System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                            using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                             int recordIdOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
                             int firstOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
                             int secondOrdinal = reader.GetOrdinal(StringTable.ReadString(17588));

@@ -34,7 +34,7 @@ namespace App.Data
             List<ReferenceRow> retval = new List<ReferenceRow>();
             using (DbCommand command = db.CreateCommand(StringTable.ReadString(17243), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
                 int primaryIndex = reader.GetOrdinal(StringTable.ReadString(17298));
                 int foreignIndex = reader.GetOrdinal(StringTable.ReadString(17317));
                 int optionalIndex = reader.GetOrdinal(StringTable.ReadString(17344));

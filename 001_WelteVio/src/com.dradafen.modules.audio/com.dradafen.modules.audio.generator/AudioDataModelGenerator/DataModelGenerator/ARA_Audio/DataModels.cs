@@ -64,7 +64,7 @@ namespace App.Data
             Dictionary<long, CacheRecord> result = new Dictionary<long, CacheRecord>();
             using(DbCommand command = database.CreateCommand(StringTable.ReadString(18427), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
 
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
 				int startValueOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
@@ -227,7 +227,7 @@ namespace App.Data
             Dictionary<long, DetailRecord> result = new Dictionary<long, DetailRecord>();
             using(DbCommand command = database.CreateCommand(StringTable.ReadString(18524), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
 
                 int idOrdinal = reader.GetOrdinal(StringTable.ReadString(17568));
 				int startValueOrdinal = reader.GetOrdinal(StringTable.ReadString(17577));
