@@ -72,7 +72,7 @@ namespace Tests
                 i.Message += messages.Add;
                 i.Exited += restart => restartRequired = restart;
                 i.InstallComplete += (s, e) => Assert.Fail("an installer package was not installed");
-                i.InstallationFailed += (issues, ex, report, retry) => Assert.Fail(issues[0].Discription);
+                i.InstallationFailed += (issues, ex, report, retry) => Assert.Fail(issues[0].Description);
             });
 
             Assert.Equal(201000UL, total);
@@ -112,11 +112,11 @@ namespace Tests
 
             Install(i =>
             {
-                i.ExceptionOccured += message => occured = message;
+                i.ExceptionOccurred += message => occured = message;
                 i.InstallationFailed += (list, ex, showReport, showRetry) => { issues = list; error = ex; report = showReport; retry = showRetry; };
             });
 
-            Assert.Contains("missing.msi", Assert.Single(issues).Discription);
+            Assert.Contains("missing.msi", Assert.Single(issues).Description);
             Assert.Equal(HttpStatusCode.NotFound, Assert.IsType<HttpRequestException>(error).StatusCode);
             Assert.NotNull(occured);
             Assert.True(report && retry);

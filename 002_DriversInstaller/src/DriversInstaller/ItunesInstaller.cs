@@ -29,7 +29,7 @@ namespace DriversInstaller
         public event Action<bool> Exited;
         public event Action<List<InstallationIssue>, Exception, bool, bool> InstallationFailed;
         public event Action<string> Message;
-        public event Action<string> ExceptionOccured;
+        public event Action<string> ExceptionOccurred;
         #endregion
 
         #region Constructor
@@ -74,7 +74,7 @@ namespace DriversInstaller
                     InstallIntroComplete = true;
                     if (packages.Count == 0)
                     {
-                        InstallationFailed?.Invoke(new List<InstallationIssue> { new InstallationIssue { Title = "Unable to install", Discription = "There are no drivers to install for this system." } }, null, false, true);
+                        InstallationFailed?.Invoke(new List<InstallationIssue> { new InstallationIssue { Title = "Unable to install", Description = "There are no drivers to install for this system." } }, null, false, true);
                         return;
                     }
 
@@ -157,8 +157,8 @@ namespace DriversInstaller
             }
             catch (Exception ex)
             {
-                ExceptionOccured?.Invoke(ex.Message);
-                InstallationFailed?.Invoke(new List<InstallationIssue> { new InstallationIssue { Title = "Installation Failed.", Discription = step + " " + ex.Message } }, ex, true, true);
+                ExceptionOccurred?.Invoke(ex.Message);
+                InstallationFailed?.Invoke(new List<InstallationIssue> { new InstallationIssue { Title = "Installation Failed.", Description = step + " " + ex.Message } }, ex, true, true);
             }
             finally
             {

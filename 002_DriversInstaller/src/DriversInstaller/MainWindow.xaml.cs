@@ -21,14 +21,14 @@ namespace DriversInstaller
     public sealed partial class MainWindow : AdvancedWindow
     {
         #region Fields
-        private readonly Brush _defaultprogressBarBrush;
-        private static ItunesInstaller InstallationManager;
+        private readonly Brush _defaultProgressBarBrush;
+        private static ItunesInstaller _installationManager;
         private Exception _exception;
         #endregion
 
         #region Properties
-        public static readonly DependencyProperty WndwTitleProperty = DependencyProperty.Register(
-        "WndwTitle", typeof(string), typeof(FrameworkElement), new FrameworkPropertyMetadata("Dormetia Driver Installer"));
+        public static readonly DependencyProperty WindowTitleProperty = DependencyProperty.Register(
+        "WindowTitle", typeof(string), typeof(FrameworkElement), new FrameworkPropertyMetadata("Dormetia Driver Installer"));
         public static readonly DependencyProperty SendReportVisibilityProperty = DependencyProperty.Register(
         "SendReportVisibility", typeof(Visibility), typeof(FrameworkElement), new FrameworkPropertyMetadata(Visibility.Collapsed));
         public static readonly DependencyProperty TryAgainVisibilityProperty = DependencyProperty.Register(
@@ -43,15 +43,15 @@ namespace DriversInstaller
             get { return (Visibility)GetValue(SendReportVisibilityProperty); }
             set { SetValue(SendReportVisibilityProperty, value); }
         }
-        public string WndwTitle
+        public string WindowTitle
         {
-            get { return (string)GetValue(WndwTitleProperty); }
-            set { SetValue(WndwTitleProperty, value); }
+            get { return (string)GetValue(WindowTitleProperty); }
+            set { SetValue(WindowTitleProperty, value); }
         }
 
         public static ItunesInstaller ItunesInstallationManager
         {
-            get { return InstallationManager; }
+            get { return _installationManager; }
         }
         #endregion
 
@@ -62,7 +62,7 @@ namespace DriversInstaller
             InitializeComponent();
             Activate();
 
-            _defaultprogressBarBrush = progressBar.Foreground;
+            _defaultProgressBarBrush = progressBar.Foreground;
 
             Closing += (s, e) =>
             {
@@ -105,12 +105,12 @@ namespace DriversInstaller
 
         void InitializeInstallationEvents()
         {
-            InstallationManager.RestartApplication += delegate
+            _installationManager.RestartApplication += delegate
             {
-                var disp = Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
                 {
-                    statusText.Text = string.Format(" Exiting");
-                    WndwTitle = statusText.Text;
+                    statusText.Text = " Exiting";
+                    WindowTitle = statusText.Text;
                     progressBar.IsIndeterminate = true;
                     if (ItunesInstallationManager.InstallIntroComplete)
                     {
@@ -118,14 +118,14 @@ namespace DriversInstaller
                     }
                 });
             };
-            InstallationManager.ProgressChanged += SetProgress;
-            InstallationManager.DownloadCompleted += SetProgressComplete;
-            InstallationManager.InstallComplete += (s, e) =>
+            _installationManager.ProgressChanged += SetProgress;
+            _installationManager.DownloadCompleted += SetProgressComplete;
+            _installationManager.InstallComplete += (s, e) =>
             {
-                object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
                 {
-                    statusText.Text = string.Format("Installation Failed.");
-                    WndwTitle = "Installation Failed.";
+                    statusText.Text = "Installation Failed.";
+                    WindowTitle = "Installation Failed.";
                     if (ItunesInstallationManager.InstallIntroComplete)
                     {
                         TaskbarProgress.SetTaskbarProgressState(Application.Current.MainWindow, TaskbarNativeTypes.TaskbarProgressState.Paused);
@@ -133,20 +133,20 @@ namespace DriversInstaller
                     progressBar.IsIndeterminate = true;
                 });
             };
-            InstallationManager.Exited += RestartMachine;
-            InstallationManager.InstallationFailed += InstallationFailed;
-            InstallationManager.Message += SetMessage;
-            InstallationManager.ExceptionOccured += ExceptionOccured;
+            _installationManager.Exited += RestartMachine;
+            _installationManager.InstallationFailed += InstallationFailed;
+            _installationManager.Message += SetMessage;
+            _installationManager.ExceptionOccurred += ExceptionOccurred;
         }
 
         void RestartMachine(bool restartRequired)
         {
             if (restartRequired)
             {
-                object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
                 {
-                    statusText.Text = string.Format("You need to restart the system.");
-                    WndwTitle = "Restarting the system.";
+                    statusText.Text = "You need to restart the system.";
+                    WindowTitle = "Restarting the system.";
                     if (ItunesInstallationManager.InstallIntroComplete)
                     {
                         TaskbarProgress.SetTaskbarProgressState(Application.Current.MainWindow, TaskbarNativeTypes.TaskbarProgressState.Indeterminate);
@@ -157,7 +157,7 @@ namespace DriversInstaller
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.FileName = PathExpander.InvertPath(@"bin\restart.exe");
                 proc.StartInfo = info;
-                bool isStarted = ProcessHelper.SafeStartProcess(proc);
+                ProcessHelper.SafeStartProcess(proc);
             }
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
@@ -165,37 +165,37 @@ namespace DriversInstaller
             });
         }
 
-        void ExceptionOccured(string message)
+        void ExceptionOccurred(string message)
         {
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
-                statusText.Text = string.Format("{0}", message.Contains("Step") ? "Extracting installation package(s)." : message);
+                statusText.Text = message.Contains("Step") ? "Extracting installation package(s)." : message;
             });
         }
 
         void InstallationFailed(List<InstallationIssue> errors, Exception error, bool displayReportButton, bool displayReTryButton)
         {
             _exception = error;
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
                 statusText.Foreground = new SolidColorBrush(Colors.Red);
                 if (errors != null)
                 {
                     if (errors.Count > 0)
                     {
-                        statusText.Text = string.Format(errors[0].Discription);
-                        WndwTitle = string.Format(errors[0].Title);
+                        statusText.Text = string.Format(errors[0].Description);
+                        WindowTitle = string.Format(errors[0].Title);
                     }
                     else
                     {
                         statusText.Text = "Unable to install";
-                        WndwTitle = "Unable to install";
+                        WindowTitle = "Unable to install";
                     }
                 }
                 else
                 {
                     statusText.Text = "Unable to install";
-                    WndwTitle = "Unable to install";
+                    WindowTitle = "Unable to install";
                 }
                 progressBar.IsIndeterminate = false;
                 progressBar.Value = 5;
@@ -211,20 +211,20 @@ namespace DriversInstaller
 
         public void CreateInstallationManager(string updateURL)
         {
-            InstallationManager = new ItunesInstaller(updateURL, "Driver Installer");
+            _installationManager = new ItunesInstaller(updateURL, "Driver Installer");
         }
 
         public void StartDownload(string url)
         {
-            InstallationManager.Navigate(new Uri(url));
+            _installationManager.Navigate(new Uri(url));
         }
         #endregion
 
         #region Events
-        void SetProgress(ulong bytesDownloaded, ulong totalByteLengh)
+        void SetProgress(ulong bytesDownloaded, ulong totalByteLength)
         {
-            float value = (float)bytesDownloaded / (float)totalByteLengh * 100f;
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            float value = (float)bytesDownloaded / totalByteLength * 100f;
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
                 if (progressBar.IsIndeterminate)
                 {
@@ -232,7 +232,7 @@ namespace DriversInstaller
                 }
 
                 statusText.Text = string.Format("Download {0}%.", (byte)value);
-                WndwTitle = string.Format("Download ({0}%)", (byte)value);
+                WindowTitle = string.Format("Download ({0}%)", (byte)value);
                 progressBar.Value = value;
                 if (ItunesInstallationManager.InstallIntroComplete)
                 {
@@ -244,18 +244,18 @@ namespace DriversInstaller
 
         void SetProgressComplete(bool completed)
         {
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
-                statusText.Text = string.Format("Installing the drivers. Please wait...");
+                statusText.Text = "Installing the drivers. Please wait...";
                 progressBar.IsIndeterminate = true;
             });
         }
 
         void SetMessage(string message)
         {
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
-                statusText.Text = string.Format("{0}", message.Contains("Step") ? "Extracting installation package(s)." : message);
+                statusText.Text = message.Contains("Step") ? "Extracting installation package(s)." : message;
             });
         }
         #endregion
@@ -267,7 +267,7 @@ namespace DriversInstaller
                 string pathForProductReport = Path.Combine(AppDirectories.WorkDirectoryPath, "Log");
                 if (!Directory.Exists(pathForProductReport))
                 {
-                    DirectoryInfo directory = Directory.CreateDirectory(pathForProductReport);
+                    Directory.CreateDirectory(pathForProductReport);
                 }
             }
 
@@ -276,11 +276,11 @@ namespace DriversInstaller
 
         void TryAgainBtn_OnClick(object sender, RoutedEventArgs e)
         {
-            object o = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
             {
                 TryAgainVisibility = Visibility.Collapsed;
                 statusText.Foreground = new SolidColorBrush(Colors.Black);
-                progressBar.Foreground = _defaultprogressBarBrush;
+                progressBar.Foreground = _defaultProgressBarBrush;
             });
 
             ThreadPool.QueueUserWorkItem(delegate(object obj)

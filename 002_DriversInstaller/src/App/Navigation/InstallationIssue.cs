@@ -7,6 +7,6 @@ namespace App.Navigation
     {
         public string Title { get; set; }
 
-        public string Discription { get; set; }
+        public string Description { get; set; }
     }
 }

@@ -20,18 +20,18 @@ internal sealed class StartupQueue
 		}
 	}
 
-	internal void FlushTo(IMessageSink sink)
+	internal void FlushTo(ICustomDestinationList sink)
 	{
 		if (items.Count == 0)
 		{
 			return;
 		}
-		IObjectCollectionNative content = (IObjectCollectionNative)new MessageBuilder();
+		IObjectCollection content = (IObjectCollection)new CEnumerableObjectCollection();
 		foreach (ILibraryLaunchItem item in items)
 		{
-			content.Append(item.GetContext());
+			content.AddObject(item.GetContext());
 		}
-		sink.AddUserTasks((IItemSource)content);
+		sink.AddUserTasks((IObjectArray)content);
 	}
 
 	public IEnumerable<ILibraryLaunchItem> Items => items;

@@ -14,7 +14,7 @@ namespace App.Navigation
         }
 
         /// <summary>LIBRARYMANAGEDIALOGOPTIONS</summary>
-        internal enum SortHint {
+        internal enum LibraryManageDialogOptions {
             Default = 0,
             NonIndexableLocationWarning = 1
         }
@@ -22,14 +22,14 @@ namespace App.Navigation
 
     /// <summary>PROPERTYKEY</summary>
     [StructLayout (LayoutKind.Sequential, Pack = 4)]
-    struct PropertyKeyValue {
+    struct PropertyKey {
         public Guid FormatId;
         public int PropertyId;
     }
 
     /// <summary>PROPVARIANT</summary>
     [StructLayout (LayoutKind.Sequential)]
-    struct PropertyRecord {
+    struct PropVariant {
         public ushort ValueType;
         public ushort Reserved1;
         public ushort Reserved2;
@@ -43,7 +43,7 @@ namespace App.Navigation
 
     /// <summary>THUMBBUTTON</summary>
     [StructLayout (LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    struct ValueEntry {
+    struct ThumbButton {
         public uint Mask;
         public uint Id;
         public uint Bitmap;
@@ -55,7 +55,7 @@ namespace App.Navigation
 
     /// <summary>RECT</summary>
     [StructLayout (LayoutKind.Sequential)]
-    struct ValueDescriptor {
+    struct NativeRect {
         public int Left;
         public int Top;
         public int Right;
@@ -65,7 +65,7 @@ namespace App.Navigation
     [ComImport]
     [Guid ("92CA9DCD-5622-4BBA-A805-5E9F541BD8C9")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
-    interface IItemSource {
+    interface IObjectArray {
         void GetCount (out uint count);
         void GetAt (uint index, ref Guid riid, [MarshalAs (UnmanagedType.Interface)] out object value);
     }

@@ -12,21 +12,21 @@ namespace App.Navigation
         /// </summary>
         public enum TaskbarProgressState
         {
-            NoProgress = (int)AccessFlags.None,
-            Indeterminate = (int)AccessFlags.Read,
-            Normal = (int)AccessFlags.Write,
-            Error = (int)AccessFlags.Execute,
-            Paused = (int)AccessFlags.Delete
+            NoProgress = (int)TaskbarProgressBarStatus.NoProgress,
+            Indeterminate = (int)TaskbarProgressBarStatus.Indeterminate,
+            Normal = (int)TaskbarProgressBarStatus.Normal,
+            Error = (int)TaskbarProgressBarStatus.Error,
+            Paused = (int)TaskbarProgressBarStatus.Paused
         }
     }
 
     /// <summary>
-    /// The shell's taskbar list, reached through <see cref="IPropertyRegistryNative"/>
+    /// The shell's taskbar list, reached through <see cref="ITaskbarList3"/>
     /// </summary>
     [ComImport]
     [Guid ("56FDF344-FD6D-11d0-958A-006097C9A090")]
     [ClassInterface (ClassInterfaceType.None)]
-    class TaskbarListInstance {
+    class CTaskbarList {
     }
 
     /// <summary>
@@ -34,16 +34,16 @@ namespace App.Navigation
     /// </summary>
     public static class TaskbarProgress
     {
-        private static IPropertyRegistryNative taskbarList;
+        private static ITaskbarList3 taskbarList;
 
-        private static IPropertyRegistryNative TaskbarList
+        private static ITaskbarList3 TaskbarList
         {
             get
             {
                 if (taskbarList == null)
                 {
-                    taskbarList = (IPropertyRegistryNative)new TaskbarListInstance ();
-                    taskbarList.Reset ();
+                    taskbarList = (ITaskbarList3)new CTaskbarList ();
+                    taskbarList.HrInit ();
                 }
                 return taskbarList;
             }
@@ -51,7 +51,7 @@ namespace App.Navigation
 
         public static void SetTaskbarProgressState (Window window, TaskbarNativeTypes.TaskbarProgressState state)
         {
-            TaskbarList.SetAccess (new WindowInteropHelper (window).Handle, (AccessFlags)state);
+            TaskbarList.SetProgressState (new WindowInteropHelper (window).Handle, (TaskbarProgressBarStatus)state);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace App.Navigation
         /// </summary>
         public static void SetTaskbarProgress (Window window, double value)
         {
-            TaskbarList.SetRange (new WindowInteropHelper (window).Handle, (ulong)value, 100);
+            TaskbarList.SetProgressValue (new WindowInteropHelper (window).Handle, (ulong)value, 100);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace App.Navigation
     #region Shell Items (Shell32 Things)
     [StructLayout (LayoutKind.Sequential, Pack = 4)]
     struct ShellLinkHolder {
-        public IShellLinkNative Link;
+        public IShellLinkW Link;
 
         [MarshalAs (UnmanagedType.LPWStr)]
         public string Text;
@@ -97,7 +97,7 @@ namespace App.Navigation
     [ComImport]
     [Guid ("000214F9-0000-0000-C000-000000000046")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
-    interface IShellLinkNative {
+    interface IShellLinkW {
         // *** IShellLinkW methods ***
         void GetPath ([Out][MarshalAs (UnmanagedType.LPWStr)] StringBuilder file
             , int cbMaxPath, IntPtr wfd, uint fFlags);
@@ -142,11 +142,11 @@ namespace App.Navigation
     [Guid ("886d8eeb-8cf2-4446-8d02-cdba1dbdcf99")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
     [ComImport]
-    interface IShellItemCollection {
+    interface IPropertyStore {
         void GetCount ([Out] out uint count);
-        void GetAt (uint index, [Out][MarshalAs (UnmanagedType.Struct)] out PropertyKeyValue key);
-        void Find ([In][MarshalAs (UnmanagedType.Struct)] ref PropertyKeyValue key, [Out][MarshalAs (UnmanagedType.Struct)] out PropertyRecord record);
-        void Compare ([In][MarshalAs (UnmanagedType.Struct)] ref PropertyKeyValue key, [In][MarshalAs (UnmanagedType.Struct)] ref PropertyRecord record);
+        void GetAt (uint index, [Out][MarshalAs (UnmanagedType.Struct)] out PropertyKey key);
+        void GetValue ([In][MarshalAs (UnmanagedType.Struct)] ref PropertyKey key, [Out][MarshalAs (UnmanagedType.Struct)] out PropVariant record);
+        void SetValue ([In][MarshalAs (UnmanagedType.Struct)] ref PropertyKey key, [In][MarshalAs (UnmanagedType.Struct)] ref PropVariant record);
         void Commit ();
     }
     #endregion
@@ -155,25 +155,25 @@ namespace App.Navigation
     [Guid ("ea1afb91-9e28-4b86-90e9-9e9f8a5eefaf")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
     [ComImport]
-    interface IPropertyRegistryNative {
-        [MethodImpl (MethodImplOptions.PreserveSig)] void Reset ();
-        [MethodImpl (MethodImplOptions.PreserveSig)] void AttachHandle (IntPtr handle);
-        [MethodImpl (MethodImplOptions.PreserveSig)] void DetachHandle (IntPtr handle);
-        [MethodImpl (MethodImplOptions.PreserveSig)] void SelectHandle (IntPtr handle);
-        [MethodImpl (MethodImplOptions.PreserveSig)] void ReleaseHandle (IntPtr handle);
-        [MethodImpl (MethodImplOptions.PreserveSig)] void SetHandleFlag (IntPtr handle, [MarshalAs (UnmanagedType.Bool)] bool flag);
-        void SetRange (IntPtr handle, ulong start, ulong end);
-        void SetAccess (IntPtr handle, AccessFlags access);
-        void Bind (IntPtr source, IntPtr target);
-        void Unbind (IntPtr source);
-        void Link (IntPtr source, IntPtr target);
-        void LinkWithCallback (IntPtr source, IntPtr target, ProgressCallback callback);
-        void ReadValues (IntPtr handle, uint count, [MarshalAs (UnmanagedType.LPArray, SizeParamIndex = 0)] ValueEntry[] values);
-        void WriteValues (IntPtr handle, uint count, [MarshalAs (UnmanagedType.LPArray, SizeParamIndex = 0)] ValueEntry[] values);
-        void Attach (IntPtr handle, IntPtr other);
-        void SetLabel (IntPtr handle, IntPtr item, [MarshalAs (UnmanagedType.LPWStr)] string label);
-        void SetTitle (IntPtr handle, [MarshalAs (UnmanagedType.LPWStr)] string title);
-        void GetDescriptor (IntPtr handle, ref ValueDescriptor descriptor);
+    interface ITaskbarList3 {
+        [MethodImpl (MethodImplOptions.PreserveSig)] void HrInit ();
+        [MethodImpl (MethodImplOptions.PreserveSig)] void AddTab (IntPtr handle);
+        [MethodImpl (MethodImplOptions.PreserveSig)] void DeleteTab (IntPtr handle);
+        [MethodImpl (MethodImplOptions.PreserveSig)] void ActivateTab (IntPtr handle);
+        [MethodImpl (MethodImplOptions.PreserveSig)] void SetActiveAlt (IntPtr handle);
+        [MethodImpl (MethodImplOptions.PreserveSig)] void MarkFullscreenWindow (IntPtr handle, [MarshalAs (UnmanagedType.Bool)] bool flag);
+        void SetProgressValue (IntPtr handle, ulong completed, ulong total);
+        void SetProgressState (IntPtr handle, TaskbarProgressBarStatus state);
+        void RegisterTab (IntPtr source, IntPtr target);
+        void UnregisterTab (IntPtr source);
+        void SetTabOrder (IntPtr source, IntPtr target);
+        void SetTabActive (IntPtr source, IntPtr target, ProgressCallback callback);
+        void ThumbBarAddButtons (IntPtr handle, uint count, [MarshalAs (UnmanagedType.LPArray, SizeParamIndex = 0)] ThumbButton[] values);
+        void ThumbBarUpdateButtons (IntPtr handle, uint count, [MarshalAs (UnmanagedType.LPArray, SizeParamIndex = 0)] ThumbButton[] values);
+        void ThumbBarSetImageList (IntPtr handle, IntPtr other);
+        void SetOverlayIcon (IntPtr handle, IntPtr item, [MarshalAs (UnmanagedType.LPWStr)] string label);
+        void SetThumbnailTooltip (IntPtr handle, [MarshalAs (UnmanagedType.LPWStr)] string title);
+        void SetThumbnailClip (IntPtr handle, ref NativeRect descriptor);
     }
     #endregion
 
@@ -184,21 +184,21 @@ namespace App.Navigation
     [Guid ("5632B1A4-E38A-400A-928A-D4CD63230295")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
     [ComImport]
-    interface IObjectCollectionNative {
+    interface IObjectCollection {
         [MethodImpl (MethodImplOptions.PreserveSig)] void GetCount (out uint count);
         [MethodImpl (MethodImplOptions.PreserveSig)] void GetAt (uint index, ref Guid riid, [MarshalAs (UnmanagedType.Interface)] out object value);
-        void Append ([MarshalAs (UnmanagedType.Interface)] object item);
-        void Remove ([MarshalAs (UnmanagedType.Interface)] IItemSource source);
-        void RemoveAt (uint index);
+        void AddObject ([MarshalAs (UnmanagedType.Interface)] object item);
+        void AddFromArray ([MarshalAs (UnmanagedType.Interface)] IObjectArray source);
+        void RemoveObjectAt (uint index);
         void Clear ();
     }
 
-    enum AccessFlags {
-        None = 0,
-        Read = 1,
-        Write = 2,
-        Execute = 4,
-        Delete = 8
+    enum TaskbarProgressBarStatus {
+        NoProgress = 0,
+        Indeterminate = 1,
+        Normal = 2,
+        Error = 4,
+        Paused = 8
     }
     #endregion
 
@@ -206,23 +206,23 @@ namespace App.Navigation
     [ComImport]
     [Guid ("12337D35-94C6-48A0-BCE7-6A9C69D4D600")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
-    interface IItemNameSink {
-        void SetName ([MarshalAs (UnmanagedType.LPWStr)] string text);
-        void SetObject ([MarshalAs (UnmanagedType.Interface)] object item);
-        void Flush ();
+    interface IApplicationDestinations {
+        void SetAppID ([MarshalAs (UnmanagedType.LPWStr)] string text);
+        void RemoveDestination ([MarshalAs (UnmanagedType.Interface)] object item);
+        void RemoveAllDestinations ();
     }
 
-    enum SourceKind {
-        Local = 0,
-        Remote = 1
+    enum ApplicationDocumentListType {
+        Recent = 0,
+        Frequent = 1
     }
 
     [ComImport]
     [Guid ("3c594f9f-9f30-47a1-979a-c9e83d3d0a06")]
     [InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
-    interface IItemPropertyWriter {
-        void SetName ([MarshalAs (UnmanagedType.LPWStr)] string text);
-        void Insert ([MarshalAs (UnmanagedType.I4)] SourceKind kind, uint index, ref Guid riid, [MarshalAs (UnmanagedType.Interface)] out object value);
+    interface IApplicationDocumentLists {
+        void SetAppID ([MarshalAs (UnmanagedType.LPWStr)] string text);
+        void GetList ([MarshalAs (UnmanagedType.I4)] ApplicationDocumentListType kind, uint itemsDesired, ref Guid riid, [MarshalAs (UnmanagedType.Interface)] out object value);
     }
     #endregion
     enum ChangeFlags {
@@ -254,6 +254,6 @@ namespace App.Navigation
             [In] IntPtr hwndOwner,
             [In][MarshalAs (UnmanagedType.LPWStr)] string pszTitle,
             [In][MarshalAs (UnmanagedType.LPWStr)] string pszInstruction,
-            [In] ShellNamespaces.SortHint lmdOptions);
+            [In] ShellNamespaces.LibraryManageDialogOptions lmdOptions);
     }
 }

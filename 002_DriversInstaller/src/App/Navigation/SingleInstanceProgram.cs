@@ -32,7 +32,7 @@ namespace App.Navigation
         {
             var app = new DriversInstaller.App ();
             app.InitializeComponent ();
-            var stat = app.Run ();
+            app.Run ();
 
             return GetStandardSuccessExitCode ();
         }
