@@ -9,7 +9,7 @@ namespace App
         {
             this.Args = args;
             this.Device = device;
-            this.Timer = new Timer(OnTimerTick, null, 2000, -1);
+            this.Timer = new Timer(OnTimerTick, null, 2000, Timeout.Infinite);
             this.TrustTappedCallback = trustTappedCallback;
         }
 
@@ -21,7 +21,7 @@ namespace App
 
         private void OnTimerTick(object state)
         {
-            var queued = ThreadPool.QueueUserWorkItem(CheckTrustState);
+            ThreadPool.QueueUserWorkItem(CheckTrustState);
         }
 
 
@@ -53,7 +53,7 @@ namespace App
                         }
                         else
                         {
-                            var changed = Timer.Change(200, -1);
+                            Timer.Change(200, Timeout.Infinite);
                         }
                     }
                 }

@@ -14,7 +14,7 @@ namespace App
 		{
 			Downloader = new StreamDownloader(2097152, 0);
 			CancelationToken = cancelationToken;
-			timer = new Timer(OnTimerTick, null, 500, -1);
+			timer = new Timer(OnTimerTick, null, 500, Timeout.Infinite);
 		}
 
 		public StreamDownloader Downloader
@@ -55,7 +55,7 @@ namespace App
 			}
 			else
 			{
-				timer.Change(500, -1);
+				timer.Change(500, Timeout.Infinite);
 			}
 		}
 	}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.ComponentModel;
 using System.Linq;
+using YoTube.Enums;
 namespace App
 {
 	public class DownloadSession : IDisposable
@@ -22,14 +23,14 @@ namespace App
 			CompletionEvent = new AutoResetEvent(initialState: false);
 			State = 0L;
 			Protocol = new ProtocolClient();
-			Protocol.ItemFinished += new Action<IntPtr, int, byte[], long>(OnItemFinished);
-			Protocol.ErrorOccurred += new Action<Exception>(OnProtocolError);
+			Protocol.ItemFinished += OnItemFinished;
+			Protocol.ErrorOccurred += OnProtocolError;
 			VideoChunks = new ChunkDownloader(blockSize, downloadThreads);
 			AudioChunks = new ChunkDownloader(blockSize, downloadThreads);
-			VideoChunks.DownloadCompleted += new Action<object, AsyncCompletedEventArgs>(OnChunkCompleted);
-			VideoChunks.DownloadProgressChanged += new Action<object, ProgressChangedEventArgs, byte[]>(OnChunkProgressChanged);
-			AudioChunks.DownloadCompleted += new Action<object, AsyncCompletedEventArgs>(OnChunkCompleted);
-			AudioChunks.DownloadProgressChanged += new Action<object, ProgressChangedEventArgs, byte[]>(OnChunkProgressChanged);
+			VideoChunks.DownloadCompleted += OnChunkCompleted;
+			VideoChunks.DownloadProgressChanged += OnChunkProgressChanged;
+			AudioChunks.DownloadCompleted += OnChunkCompleted;
+			AudioChunks.DownloadProgressChanged += OnChunkProgressChanged;
 		}
 
 		protected event Action<int, byte[], long, bool?> InternalDataReceived;
@@ -94,14 +95,14 @@ namespace App
 
 		public void Download(VideoInfo info, bool includeAudio = false, bool writeTags = false)
 		{
-			bool queued = ThreadPool.QueueUserWorkItem(delegate
+			ThreadPool.QueueUserWorkItem(delegate
 			{
 				bool lockTaken = false;
 				try
 				{
 					StateLock.EnterWriteLock();
 					lockTaken = true;
-					if (info.RealQuality == ResultCode.Success)
+					if (info.RealQuality == Quality._Audio)
 					{
 						Mode = (includeAudio ? Phase.Starting : Phase.Stopping);
 					}
@@ -113,17 +114,17 @@ namespace App
 					{
 						Mode = Phase.Stopping;
 					}
-					Dictionary<string, string> whichFormats = new Dictionary<string, string>();
+					Dictionary<string, string> tags = new Dictionary<string, string>();
 					if (writeTags)
 					{
-						whichFormats.Add("Artist", info.Author);
-						whichFormats.Add("Album", info.Title);
+						tags.Add("Artist", info.Author);
+						tags.Add("Album", info.Title);
 					}
 					if (Mode.Equals(Phase.Idle) || Mode.Equals(Phase.Starting) || Mode.Equals(Phase.Active))
 					{
 						try
 						{
-							Protocol.Start(Mode, whichFormats);
+							Protocol.Start(Mode, tags);
 						}
 						catch
 						{
@@ -135,27 +136,27 @@ namespace App
 					}
 					if (!Mode.Equals(Phase.Stopping))
 					{
-						FormatStream fileFormatData = info.FormatsData.FirstOrDefault((FormatStream p) => p.Itag == info.RealAudioQualityCode);
-						if (fileFormatData == null)
+						FormatStream audioFormat = info.FormatsData.FirstOrDefault((FormatStream p) => p.Itag == info.RealAudioQualityCode);
+						if (audioFormat == null)
 						{
 							Dispose();
 							CompletionEvent.Set();
 							RaiseStatus("We cannot download the audio stream. Please click abort below,\n\t\t\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and disable the audio filter. This will allow to video stream\n\t\t\t\t\t\t\t\t\t\t\tto be downloaded without us getting blocked (for whatever reason). Then try again.");
 							return;
 						}
-						AudioChunks.BeginDownload(fileFormatData.Url, OnOffState.Off);
+						AudioChunks.BeginDownload(audioFormat.Url, StreamType.Audio);
 					}
 					if (Mode.Equals(Phase.Stopping) || Mode.Equals(Phase.Idle))
 					{
-						FormatStream fileFormatData2 = info.FormatsData.FirstOrDefault((FormatStream p) => p.Itag == info.RealVideoQualityCode);
-						if (fileFormatData2 == null)
+						FormatStream videoFormat = info.FormatsData.FirstOrDefault((FormatStream p) => p.Itag == info.RealVideoQualityCode);
+						if (videoFormat == null)
 						{
 							Dispose();
 							CompletionEvent.Set();
 							RaiseStatus("We cannot download the video stream. Please click abort below,\n\t\t\t\t\t\t\t\t\t\t\t\tclick on the `Filters' tab, and disable the audio filter. This will allow to audio stream\n\t\t\t\t\t\t\t\t\t\t\t\tto be downloaded without us getting blocked (for whatever reason). Then try again.");
 							return;
 						}
-						VideoChunks.BeginDownload(fileFormatData2.Url, OnOffState.On);
+						VideoChunks.BeginDownload(videoFormat.Url, StreamType.Video);
 					}
 				}
 				finally
@@ -188,11 +189,11 @@ namespace App
 
 		private void OnChunkCompleted(object sender, AsyncCompletedEventArgs e)
 		{
-			ChunkDownloader customWebClient = sender as ChunkDownloader;
+			ChunkDownloader chunkDownloader = sender as ChunkDownloader;
 			bool notCancelled = Interlocked.Read(ref State) == 0;
-			if (customWebClient != null && customWebClient.Type.Equals(OnOffState.Off))
+			if (chunkDownloader != null && chunkDownloader.Type.Equals(StreamType.Audio))
 			{
-				Protocol.Complete(OnOffState.Off);
+				Protocol.Complete(StreamType.Audio);
 			}
 			else if (Mode.Equals(Phase.Stopping))
 			{
@@ -202,16 +203,16 @@ namespace App
 			}
 			else
 			{
-				Protocol.Complete(OnOffState.On);
+				Protocol.Complete(StreamType.Video);
 			}
 		}
 
 		private void OnChunkProgressChanged(object sender, ProgressChangedEventArgs e, byte[] byteArray)
 		{
-			ChunkDownloader customWebClient = sender as ChunkDownloader;
-			if (customWebClient != null && customWebClient.Type.Equals(OnOffState.Off))
+			ChunkDownloader chunkDownloader = sender as ChunkDownloader;
+			if (chunkDownloader != null && chunkDownloader.Type.Equals(StreamType.Audio))
 			{
-				Protocol.Write(byteArray, OnOffState.Off);
+				Protocol.Write(byteArray, StreamType.Audio);
 			}
 			else if (Mode.Equals(Phase.Stopping))
 			{
@@ -219,7 +220,7 @@ namespace App
 			}
 			else
 			{
-				Protocol.Write(byteArray, OnOffState.On);
+				Protocol.Write(byteArray, StreamType.Video);
 			}
 		}
 

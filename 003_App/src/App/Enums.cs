@@ -2,27 +2,10 @@ using System;
 
 namespace App
 {
-    public enum ResultCode
+    public enum StreamType
     {
-        Success = 0,
-        Pending = 1,
-        Running = 2,
-        Failed = 11,
-        Timeout = 12,
-        NotFound = 13,
-        Denied = 14,
-        Invalid = 15,
-        Unavailable = 16,
-        Cancelled = 21,
-        Retry = 22,
-        Unknown = 23,
-        Fatal = 100
-    }
-
-    public enum OnOffState
-    {
-        Off = 0,
-        On = 1
+        Audio = 0,
+        Video = 1
     }
 
     public enum Level

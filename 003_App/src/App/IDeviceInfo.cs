@@ -2,7 +2,7 @@ using System.Windows.Media.Imaging;
 
 namespace App{
     public interface IDeviceInfo{
-        string TargetName1 { get; set; }
+        string TargetName { get; set; }
         BitmapImage Icon { get; set; }
         string DeviceType { get; set; }
         string Udid { get; set; }

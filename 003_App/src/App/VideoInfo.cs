@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using YoTube.Enums;
 
 namespace App
 {
@@ -246,7 +247,7 @@ namespace App
 			}
 		}
 
-		public ResultCode DesiredQuality
+		public Quality DesiredQuality
 		{
 			get
 			{
@@ -258,7 +259,7 @@ namespace App
 			}
 		}
 
-		public ResultCode RealQuality
+		public Quality RealQuality
 		{
 			get
 			{
@@ -329,28 +330,28 @@ namespace App
 		{
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 18u) != null)
 			{
-				this.RealQuality = ResultCode.Pending;
+				this.RealQuality = Quality._360p;
 				this.RealVideoQualityCode = 18;
 				this.RealAudioQualityCode = 0;
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 134u) != null)
 			{
-				this.RealQuality = ResultCode.Pending;
+				this.RealQuality = Quality._360p;
 				this.RealVideoQualityCode = 134;
 				this.SelectAudioForVideo();
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 133u) != null)
 			{
-				this.RealQuality = ResultCode.Timeout;
+				this.RealQuality = Quality._240p;
 				this.RealVideoQualityCode = 133;
 				this.SelectAudioForVideo();
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 160u) != null)
 			{
-				this.RealQuality = ResultCode.Failed;
+				this.RealQuality = Quality._144p;
 				this.RealVideoQualityCode = 160;
 				this.SelectAudioForVideo();
 			}
@@ -360,28 +361,28 @@ namespace App
 		{
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 298u) != null && allowHighFrameRate)
 			{
-				this.RealQuality = ResultCode.Cancelled;
+				this.RealQuality = Quality._720p60;
 				this.RealVideoQualityCode = 298;
 				this.SelectAudioForVideo();
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 22u) != null)
 			{
-				this.RealQuality = ResultCode.Running;
+				this.RealQuality = Quality._720p;
 				this.RealVideoQualityCode = 22;
 				this.RealAudioQualityCode = 0;
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 136u) != null)
 			{
-				this.RealQuality = ResultCode.Running;
+				this.RealQuality = Quality._720p;
 				this.RealVideoQualityCode = 136;
 				this.SelectAudioForVideo();
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 135u) != null)
 			{
-				this.RealQuality = ResultCode.NotFound;
+				this.RealQuality = Quality._480p;
 				this.RealVideoQualityCode = 135;
 				this.SelectAudioForVideo();
 				return;
@@ -393,14 +394,14 @@ namespace App
 		{
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 299u) != null && allowHighFrameRate)
 			{
-				this.RealQuality = ResultCode.Retry;
+				this.RealQuality = Quality._FullHd60;
 				this.RealVideoQualityCode = 299;
 				this.SelectAudioForVideo();
 				return;
 			}
 			if (this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 137u) != null)
 			{
-				this.RealQuality = ResultCode.Invalid;
+				this.RealQuality = Quality._FullHD;
 				this.RealVideoQualityCode = 137;
 				this.SelectAudioForVideo();
 				return;
@@ -413,7 +414,7 @@ namespace App
 			FormatStream formatStream = this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 138u || format.Itag == 266u);
 			if (formatStream != null)
 			{
-				this.RealQuality = ResultCode.Unavailable;
+				this.RealQuality = Quality._4k;
 				this.RealVideoQualityCode = (int)formatStream.Itag;
 				this.SelectAudioForVideo();
 				return;
@@ -421,7 +422,7 @@ namespace App
 			formatStream = this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 308u);
 			if (formatStream != null && allowHighFrameRate)
 			{
-				this.RealQuality = ResultCode.Unknown;
+				this.RealQuality = Quality._1440p60;
 				this.RealVideoQualityCode = 308;
 				this.SelectAudioForVideo();
 				return;
@@ -429,7 +430,7 @@ namespace App
 			formatStream = this.FormatsData.FirstOrDefault((FormatStream format) => format.Itag == 264u);
 			if (formatStream != null)
 			{
-				this.RealQuality = ResultCode.Denied;
+				this.RealQuality = Quality._1440p;
 				this.RealVideoQualityCode = 264;
 				this.SelectAudioForVideo();
 				return;
@@ -437,26 +438,26 @@ namespace App
 			this.SelectHighQuality(allowHighFrameRate);
 		}
 
-		public void SetDesiredQuality(ResultCode quality, bool allowHighFrameRate)
+		public void SetDesiredQuality(Quality quality, bool allowHighFrameRate)
 		{
 			this.DesiredQuality = quality;
 			switch (quality)
 			{
-			case ResultCode.Success:
-				this.RealQuality = ResultCode.Success;
+			case Quality._Audio:
+				this.RealQuality = Quality._Audio;
 				this.SelectAudioForVideo();
 				this.RealVideoQualityCode = 0;
 				return;
-			case ResultCode.Pending:
+			case Quality._360p:
 				this.SelectLowQuality();
 				return;
-			case ResultCode.Running:
+			case Quality._720p:
 				this.SelectMediumQuality(allowHighFrameRate);
 				return;
-			case ResultCode.Invalid:
+			case Quality._FullHD:
 				this.SelectHighQuality(allowHighFrameRate);
 				return;
-			case ResultCode.Unavailable:
+			case Quality._4k:
 				this.SelectHighestQuality(allowHighFrameRate);
 				return;
 			default:
@@ -464,9 +465,9 @@ namespace App
 			}
 		}
 
-		public static string GetQualityLabel(ResultCode quality, bool alternative = false)
+		public static string GetQualityLabel(Quality quality, bool alternative = false)
 		{
-			if (quality != ResultCode.Success)
+			if (quality != Quality._Audio)
 			{
 				return StringTable.GetString(11537);
 			}
@@ -522,9 +523,9 @@ namespace App
 
 		private System.Windows.Media.Imaging.BitmapImage audioPreview;
 
-		private ResultCode desiredQuality;
+		private Quality desiredQuality;
 
-		private ResultCode realQuality;
+		private Quality realQuality;
 
 		private int realVideoQualityCode;
 
