@@ -307,7 +307,7 @@ namespace App.Data
                         var operation = AfcFileStream.AFCFileDescriptorCreateCloseOperation(this.handle, System.IntPtr.Zero);
                         if ((operation != System.IntPtr.Zero))
                         {
-                            var succeeded = this.client.IsOperationSuccessful(operation);
+                            this.client.IsOperationSuccessful(operation);
                             NativeBridge.ReleaseCFObject(operation);
                         }
                     });

@@ -13,8 +13,7 @@ namespace App.Data
             get
             {
 
-                string tag = StringTable.ReadString(9383);
-                return tag;
+                return StringTable.ReadString(9383);
             }
         }
         public List<TrackBlock> Children
@@ -125,8 +124,7 @@ namespace App.Data
         {
             get
             {
-                string tag = StringTable.ReadString(9392);
-                return tag;
+                return StringTable.ReadString(9392);
             }
         }
 

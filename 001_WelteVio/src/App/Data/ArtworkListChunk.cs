@@ -68,7 +68,7 @@ namespace App.Data
             {
                 return;
             }
-            long nextPosition = writer.Seek(28, SeekOrigin.Begin);
+            writer.Seek(28, SeekOrigin.Begin);
             writer.Write(MaxArtworkId);
         }
 

@@ -30,8 +30,7 @@ namespace App.Data
 
         internal DbCommand CreateCommand(string sql, DbConnection conn, DbTransaction tran = null)
         {
-            var command = new SQLiteCommand(sql, (SQLiteConnection)conn, (SQLiteTransaction)tran);
-            return command;
+            return new SQLiteCommand(sql, (SQLiteConnection)conn, (SQLiteTransaction)tran);
         }
     }
 }

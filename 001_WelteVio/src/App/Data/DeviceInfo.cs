@@ -320,7 +320,7 @@ namespace App.Data
         }
         public void InvokeOnDispatcher<T1>(System.Action<T1> method, T1 arg)
         {
-            object o = InvokeOnDispatcher((Delegate)method, arg);
+            InvokeOnDispatcher((Delegate)method, arg);
         }
         public TResult InvokeOnDispatcher<TResult>(Common.Core.Func<TResult> method)
         {

@@ -512,8 +512,7 @@ namespace App.Data
         }
         internal System.Data.Common.DbCommand CreateCommand(string sql, System.Data.Common.DbConnection conn, System.Data.Common.DbTransaction tran = null)
         {
-            System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(sql, (System.Data.SQLite.SQLiteConnection)conn, (System.Data.SQLite.SQLiteTransaction)tran);
-            return command;
+            return new System.Data.SQLite.SQLiteCommand(sql, (System.Data.SQLite.SQLiteConnection)conn, (System.Data.SQLite.SQLiteTransaction)tran);
         }
     }
 }

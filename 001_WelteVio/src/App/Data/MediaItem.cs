@@ -17,7 +17,7 @@ namespace App.Data
         private DeviceResource _tvEpisode;
         private int _lockState;
         private TimeSpan _duration;
-        private StringTag _artist;
+        private ArtistNode _artist;
         private Nullable<int> _tvShowSeries;
         private DeviceApiException _album;
         private Nullable<int> _tvShowSeason;
@@ -162,7 +162,7 @@ namespace App.Data
                         SectionType = sectionType
                     };
                     DeviceApiException album = node as DeviceApiException;
-                    StringTag artist = node as StringTag;
+                    ArtistNode artist = node as ArtistNode;
                     FileFooter genre = node as FileFooter;
                     FileHeader composer = node as FileHeader;
                     DeviceResource episode = node as DeviceResource;
@@ -404,7 +404,7 @@ namespace App.Data
 
         public void Acquire()
         {
-            int num = Interlocked.Exchange(ref this._lockState, 1);
+            Interlocked.Exchange(ref this._lockState, 1);
         }
 
         public bool TryRelease()
@@ -638,7 +638,7 @@ namespace App.Data
             }
         }
 
-        public StringTag Artist
+        public ArtistNode Artist
         {
             get
             {

@@ -167,8 +167,7 @@ namespace App.Data
 
             public string GetName()
             {
-                string name = string.Concat(_record.Name, StringTable.ReadString(17192), _record.Id);
-                return name;
+                return string.Concat(_record.Name, StringTable.ReadString(17192), _record.Id);
             }
 
             public long GetSize()

@@ -385,7 +385,7 @@ namespace App.Data
                 }
                 finally
                 {
-                    int closeResult = AFCKeyValueClose(dictionary);
+                    AFCKeyValueClose(dictionary);
                 }
 			}
 			else
@@ -755,8 +755,7 @@ namespace App.Data
 
 		public static System.IntPtr CreateBooleanRef(bool value)
 		{
-			IntPtr result = ReadExportedPointer(value ? StringTable.ReadString(28915) : StringTable.ReadString(28884));
-			return result;
+			return ReadExportedPointer(value ? StringTable.ReadString(28915) : StringTable.ReadString(28884));
 		}
 
 		public static object NumberFromCF(IntPtr cfNumber, bool release = true)

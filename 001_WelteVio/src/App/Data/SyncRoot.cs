@@ -300,7 +300,7 @@ namespace App.Data
 
             if (createFullScanFile != null)
             {
-                var ret = client.DeleteDirectoryTree(StringTable.ReadString(25386));
+                client.DeleteDirectoryTree(StringTable.ReadString(25386));
             }
 
             return true;
@@ -376,7 +376,7 @@ namespace App.Data
                                         {
                                             if (tracks[i].Track.CloseRequested)
                                             {
-                                                bool removedFromPlaylists = MediaLibraryUtil.RemoveTrackFromPlaylists(trackLibrary, tracks[i].Id);
+                                                MediaLibraryUtil.RemoveTrackFromPlaylists(trackLibrary, tracks[i].Id);
                                                 tracks[i].Track.SignalCompleted(true);
                                                 bool removed = RemoveChild(tracks[i].Track);
                                             }
@@ -407,7 +407,7 @@ namespace App.Data
                                             {
                                                 string sMusicDir = StringTable.ReadString(25569) + (notGrouping == true ? StringTable.ReadString(25626) : "") + StringTable.ReadString(25629);
 
-                                                bool bre = client.RenameFile(StringTable.ReadString(25427), sMusicDir);
+                                                client.RenameFile(StringTable.ReadString(25427), sMusicDir);
                                             }
                                         }
 
@@ -433,7 +433,7 @@ namespace App.Data
                                         {
                                             if (MediaLibraryUtil.WriteBlockPair(artworkSD, artworkDB, prevArtworkId))
                                             {
-                                                bool bre1 = client.RenameFile(StringTable.ReadString(25496), StringTable.ReadString(1067));
+                                                client.RenameFile(StringTable.ReadString(25496), StringTable.ReadString(1067));
 
                                                 if (artworkSD != null)
                                                 {
@@ -463,7 +463,7 @@ namespace App.Data
 
                         if (!result)
                         {
-                            bool bre2 = connection.ReportSyncFailed();
+                            connection.ReportSyncFailed();
 
                             RaiseFinished(this, EventArgs.Empty);
 
@@ -658,12 +658,12 @@ namespace App.Data
                                 {
                                     if (existingItem != null)
                                     {
-                                        bool removedItem = items.Remove(existingItem);
+                                        items.Remove(existingItem);
 
                                         List<Dictionary<string, object>> existingOperations;
                                         if (artworks.TryGetValue(existingItem.DataClass, out existingOperations) && existingOperations != null)
                                         {
-                                            bool removedOperation = existingOperations.Remove(existingItem.Operation);
+                                            existingOperations.Remove(existingItem.Operation);
                                         }
                                     }
 

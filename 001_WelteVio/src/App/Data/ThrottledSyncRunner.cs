@@ -30,7 +30,7 @@ namespace App.Data
             Int32 index = 0;
             while (index < waitHandles.Count)
             {
-                Boolean signaled = waitHandles[index].WaitOne();
+                waitHandles[index].WaitOne();
                 index++;
             }
         }
@@ -40,7 +40,7 @@ namespace App.Data
             AutoResetEvent doneEvent = new AutoResetEvent(false);
             waitHandles.Add(doneEvent);
 
-            Boolean acquired = semaphore.WaitOne();
+            semaphore.WaitOne();
 
             Thread worker = new Thread(delegate()
             {
@@ -51,8 +51,8 @@ namespace App.Data
                     task.SentFiles,
                     task.writeFilesCallback);
 
-                Int32 prevCnt = semaphore.Release();
-                Boolean set = doneEvent.Set();
+                semaphore.Release();
+                doneEvent.Set();
             });
             worker.Start();
         }

@@ -10,7 +10,7 @@ namespace App.Data
 
         private ItemCollection<DeviceApiException> names = new ItemCollection<DeviceApiException>();
 
-        private ItemCollection<StringTag> artists = new ItemCollection<StringTag>();
+        private ItemCollection<ArtistNode> artists = new ItemCollection<ArtistNode>();
 
         private ItemCollection<FileFooter> albums = new ItemCollection<FileFooter>();
 
@@ -39,7 +39,7 @@ namespace App.Data
             }
         }
 
-        public ItemCollection<StringTag> Artists
+        public ItemCollection<ArtistNode> Artists
         {
             get
             {
@@ -94,7 +94,7 @@ namespace App.Data
                 name = null;
             }
             item.Album = this.GetOrAddEntry<DeviceApiException>(this.names, name, item.Album);
-            item.Artist = this.GetOrAddEntry<StringTag>(this.artists, (item.ArtistName == null) ? null : new StringTag(item.ArtistName), item.Artist);
+            item.Artist = this.GetOrAddEntry<ArtistNode>(this.artists, (item.ArtistName == null) ? null : new ArtistNode(item.ArtistName), item.Artist);
             item.Genre = this.GetOrAddEntry<FileFooter>(this.albums, (item.AlbumName == null) ? null : new FileFooter(item.AlbumName), item.Genre);
             item.Composer = this.GetOrAddEntry<FileHeader>(this.genres, (item.GenreName == null) ? null : new FileHeader(item.GenreName), item.Composer);
             DeviceResource page;
@@ -107,12 +107,12 @@ namespace App.Data
                 page = null;
             }
             item.TvEpisode = this.GetOrAddEntry<DeviceResource>(this.pages, page, item.TvEpisode);
-            item.TitleChanged += new Action<MediaItem, string, string>(this.OnTitleChanged);
-            item.ArtistNameChanged += new Action<MediaItem, string, string>(this.OnArtistNameChanged);
-            item.AlbumArtistNameChanged += new Action<MediaItem, string, string>(this.OnAlbumArtistNameChanged);
-            item.AlbumNameChanged += new Action<MediaItem, string, string>(this.OnAlbumNameChanged);
-            item.GenreNameChanged += new Action<MediaItem, string, string>(this.OnGenreNameChanged);
-            item.TrackNumberChanged += new Action<MediaItem, uint, uint>(this.OnTrackNumberChanged);
+            item.TitleChanged += this.OnTitleChanged;
+            item.ArtistNameChanged += this.OnArtistNameChanged;
+            item.AlbumArtistNameChanged += this.OnAlbumArtistNameChanged;
+            item.AlbumNameChanged += this.OnAlbumNameChanged;
+            item.GenreNameChanged += this.OnGenreNameChanged;
+            item.TrackNumberChanged += this.OnTrackNumberChanged;
         }
 
         internal override bool RemoveChild(MediaItem item)
@@ -120,12 +120,12 @@ namespace App.Data
             bool removed = base.RemoveChild(item);
             if (removed)
             {
-                item.TitleChanged -= new Action<MediaItem, string, string>(this.OnTitleChanged);
-                item.ArtistNameChanged -= new Action<MediaItem, string, string>(this.OnArtistNameChanged);
-                item.AlbumArtistNameChanged -= new Action<MediaItem, string, string>(this.OnAlbumArtistNameChanged);
-                item.AlbumNameChanged -= new Action<MediaItem, string, string>(this.OnAlbumNameChanged);
-                item.GenreNameChanged -= new Action<MediaItem, string, string>(this.OnGenreNameChanged);
-                item.TrackNumberChanged -= new Action<MediaItem, uint, uint>(this.OnTrackNumberChanged);
+                item.TitleChanged -= this.OnTitleChanged;
+                item.ArtistNameChanged -= this.OnArtistNameChanged;
+                item.AlbumArtistNameChanged -= this.OnAlbumArtistNameChanged;
+                item.AlbumNameChanged -= this.OnAlbumNameChanged;
+                item.GenreNameChanged -= this.OnGenreNameChanged;
+                item.TrackNumberChanged -= this.OnTrackNumberChanged;
                 item.Album = null;
                 item.Artist = null;
                 item.Genre = null;
@@ -235,16 +235,16 @@ namespace App.Data
 
         private void OnArtistNameChanged(MediaItem item, string newValue, string oldValue)
         {
-            StringTag artist;
+            ArtistNode artist;
             if (newValue != null)
             {
-                artist = new StringTag(newValue);
+                artist = new ArtistNode(newValue);
             }
             else
             {
                 artist = null;
             }
-            item.Artist = this.GetOrAddEntry<StringTag>(this.artists, artist, null);
+            item.Artist = this.GetOrAddEntry<ArtistNode>(this.artists, artist, null);
         }
 
         private void OnAlbumNameChanged(MediaItem item, string newValue, string oldValue)
@@ -349,7 +349,7 @@ namespace App.Data
 
         public FileSystemNode GetOrAddArtist(string name)
         {
-            return this.GetOrAddEntry<StringTag>(this.artists, new StringTag(name), null);
+            return this.GetOrAddEntry<ArtistNode>(this.artists, new ArtistNode(name), null);
         }
 
         public FileSystemNode GetOrAddAlbum(string name)
@@ -369,32 +369,27 @@ namespace App.Data
 
         public bool RemoveName(DeviceApiException entry)
         {
-            bool removed = this.RemoveEntry<DeviceApiException>(this.names, entry);
-            return removed;
+            return this.RemoveEntry<DeviceApiException>(this.names, entry);
         }
 
-        public bool RemoveArtist(StringTag entry)
+        public bool RemoveArtist(ArtistNode entry)
         {
-            bool removed = this.RemoveEntry<StringTag>(this.artists, entry);
-            return removed;
+            return this.RemoveEntry<ArtistNode>(this.artists, entry);
         }
 
         public bool RemoveAlbum(FileFooter entry)
         {
-            bool removed = this.RemoveEntry<FileFooter>(this.albums, entry);
-            return removed;
+            return this.RemoveEntry<FileFooter>(this.albums, entry);
         }
 
         public bool RemoveGenre(FileHeader entry)
         {
-            bool removed = this.RemoveEntry<FileHeader>(this.genres, entry);
-            return removed;
+            return this.RemoveEntry<FileHeader>(this.genres, entry);
         }
 
         public bool RemovePage(DeviceResource entry)
         {
-            bool removed = this.RemoveEntry<DeviceResource>(this.pages, entry);
-            return removed;
+            return this.RemoveEntry<DeviceResource>(this.pages, entry);
         }
     }
 }

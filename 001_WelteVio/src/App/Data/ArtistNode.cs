@@ -2,12 +2,12 @@ using App.Data;
 
 namespace App.Data
 {
-    public sealed class StringTag : DirectoryNode
+    public sealed class ArtistNode : DirectoryNode
     {
-        public StringTag()
+        public ArtistNode()
         {
         }
-        public StringTag(string name) : base(name)
+        public ArtistNode(string name) : base(name)
         {
         }
         protected override string GenerateDefaultName()
