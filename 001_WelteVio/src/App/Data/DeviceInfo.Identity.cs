@@ -6,12 +6,12 @@ namespace App.Data
 {
     public sealed partial class DeviceInfo
     {
-        public bool CheckAccess(double progress, string sourcePath, string targetPath)
+        public bool SendFileProgress(double progress, string sourcePath, string targetPath)
         {
-            return this.InvokeOnDispatcher<bool, double, string, string>(CheckAccessCore, progress, sourcePath, targetPath);
+            return this.InvokeOnDispatcher<bool, double, string, string>(SendFileProgressCore, progress, sourcePath, targetPath);
         }
 
-        private bool CheckAccessCore(double progress, string sourcePath, string targetPath)
+        private bool SendFileProgressCore(double progress, string sourcePath, string targetPath)
         {
             return DeviceWatcherHandle != null && DeviceWatcherHandle.IsConnected && DeviceWatcherHandle.SendFileProgress(progress, sourcePath, targetPath);
         }
@@ -30,12 +30,12 @@ namespace App.Data
             return CheckReady() && this.deviceWatcher.Start();
         }
 
-        public void Refresh2()
+        public void StopWatcher()
         {
-            this.InvokeOnDispatcher(RefreshCore);
+            this.InvokeOnDispatcher(StopWatcherCore);
         }
 
-        private void RefreshCore()
+        private void StopWatcherCore()
         {
             this.deviceWatcher.Stop();
         }

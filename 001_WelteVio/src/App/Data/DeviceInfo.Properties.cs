@@ -8,17 +8,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(3980))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(3980))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        cachedDeviceClass = aj;
+                        cachedDeviceClass = value;
                     }
 
                     RefreshCore2();
@@ -32,7 +32,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadProductType));
+                return this.InvokeOnDispatcher<string>(ReadProductType);
             }
         }
 
@@ -42,17 +42,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4035))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4035))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        nonceText = aj;
+                        nonceText = value;
                     }
 
                     RefreshCore2();
@@ -66,7 +66,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadProductVersion));
+                return this.InvokeOnDispatcher<string>(ReadProductVersion);
             }
         }
 
@@ -76,17 +76,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4090))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4090))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        productVersion = aj;
+                        productVersion = value;
                     }
 
                     RefreshCore2();
@@ -100,7 +100,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadSerialNumber));
+                return this.InvokeOnDispatcher<string>(ReadSerialNumber);
             }
         }
 
@@ -110,17 +110,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4113))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4113))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        digestText = aj;
+                        digestText = value;
                     }
 
                     RefreshCore2();
@@ -134,7 +134,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadUniqueDeviceId));
+                return this.InvokeOnDispatcher<string>(ReadUniqueDeviceId);
             }
         }
 
@@ -144,17 +144,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4140))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4140))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        signatureText = aj;
+                        signatureText = value;
                     }
 
                     RefreshCore2();
@@ -171,7 +171,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadDeviceName));
+                return this.InvokeOnDispatcher<string>(ReadDeviceName);
             }
         }
 
@@ -181,17 +181,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4163))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4163))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        certificateText = aj;
+                        certificateText = value;
                     }
 
                     RefreshCore2();
@@ -205,7 +205,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadBuildVersion));
+                return this.InvokeOnDispatcher<string>(ReadBuildVersion);
             }
         }
 
@@ -215,17 +215,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4186))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4186))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        buildVersion = aj;
+                        buildVersion = value;
                     }
 
                     RefreshCore2();
@@ -239,7 +239,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadFirmwareVersion));
+                return this.InvokeOnDispatcher<string>(ReadFirmwareVersion);
             }
         }
 
@@ -249,17 +249,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4215))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4215))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        bundleText = aj;
+                        bundleText = value;
                     }
 
                     RefreshCore2();
@@ -273,7 +273,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadHardwareModel));
+                return this.InvokeOnDispatcher<string>(ReadHardwareModel);
             }
         }
 
@@ -283,17 +283,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4236))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4236))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        hardwareModel = aj;
+                        hardwareModel = value;
                     }
 
                     RefreshCore2();
@@ -307,7 +307,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadChipSerial));
+                return this.InvokeOnDispatcher<string>(ReadChipSerial);
             }
         }
 
@@ -317,17 +317,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4261))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4261))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        chipSerial = aj;
+                        chipSerial = value;
                     }
 
                     RefreshCore2();
@@ -341,7 +341,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadWifiAddress));
+                return this.InvokeOnDispatcher<string>(ReadWifiAddress);
             }
         }
 
@@ -351,17 +351,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4280))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4280))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        cacheKeyText = aj;
+                        cacheKeyText = value;
                     }
 
                     RefreshCore2();
@@ -375,7 +375,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadBluetoothAddress));
+                return this.InvokeOnDispatcher<string>(ReadBluetoothAddress);
             }
         }
 
@@ -385,17 +385,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4323))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4323))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        bluetoothAddress = aj;
+                        bluetoothAddress = value;
                     }
 
                     RefreshCore2();
@@ -409,7 +409,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadModelNumber));
+                return this.InvokeOnDispatcher<string>(ReadModelNumber);
             }
         }
 
@@ -419,17 +419,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4340))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4340))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        logText = aj;
+                        logText = value;
                     }
 
                     RefreshCore2();
@@ -443,7 +443,7 @@ namespace App.Data
         {
             get
             {
-                return this.InvokeOnDispatcher<string>(new Common.Core.Func<string>(ReadRegionInfo));
+                return this.InvokeOnDispatcher<string>(ReadRegionInfo);
             }
         }
 
@@ -453,17 +453,17 @@ namespace App.Data
             {
                 if (CanRunLegacyCore())
                 {
-                    string aj = null;
+                    string value = null;
 
                     try
                     {
-                        aj = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4369))), true);
+                        value = NativeBridge.StringFromCFString(AMDeviceCopyValue(DeviceHandle, System.IntPtr.Zero, NativeBridge.CreateStringRef(StringTable.ReadString(4369))), true);
                     } catch
                     {
                     }
-                    if (!string.IsNullOrEmpty(aj))
+                    if (!string.IsNullOrEmpty(value))
                     {
-                        regionInfo = aj;
+                        regionInfo = value;
                     }
 
                     RefreshCore2();

@@ -188,7 +188,7 @@ namespace App.Data
         public string DisplayName
         {
             get { return InvokeOnDispatcher<string>(GetDisplayNameCore); }
-            set { InvokeOnDispatcher<string>(new System.Action<string>(SetDisplayNameCore), value); }
+            set { InvokeOnDispatcher<string>(SetDisplayNameCore, value); }
         }
 
         public DirectoryInfo GetDeviceFolder() { return InvokeOnDispatcher<DirectoryInfo>(ResolveDeviceFolder); }
