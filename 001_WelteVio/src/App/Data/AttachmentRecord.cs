@@ -38,23 +38,23 @@ namespace App.Data
 			using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(19474), connection, transaction))
 			{
 				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-				int ordinal = dbDataReader.GetOrdinal(StringTable.ReadString(19523));
-				int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(19542));
-				int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(19555));
+				int recordIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19523));
+				int nameOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19542));
+				int dataOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19555));
 				while (dbDataReader.Read())
 				{
 					AttachmentRecord record = new AttachmentRecord();
-					if (ordinal >= 0)
+					if (recordIdOrdinal >= 0)
 					{
-						record.recordId = (long)dbDataReader.GetValue(ordinal);
+						record.recordId = (long)dbDataReader.GetValue(recordIdOrdinal);
 					}
-					if (ordinal2 >= 0)
+					if (nameOrdinal >= 0)
 					{
-						record.name = (dbDataReader.IsDBNull(ordinal2) ? null : (dbDataReader.GetValue(ordinal2) as string));
+						record.name = (dbDataReader.IsDBNull(nameOrdinal) ? null : (dbDataReader.GetValue(nameOrdinal) as string));
 					}
-					if (ordinal3 >= 0)
+					if (dataOrdinal >= 0)
 					{
-						record.data = (dbDataReader.IsDBNull(ordinal3) ? null : (dbDataReader.GetValue(ordinal3) as byte[]));
+						record.data = (dbDataReader.IsDBNull(dataOrdinal) ? null : (dbDataReader.GetValue(dataOrdinal) as byte[]));
 					}
 					dictionary[record.recordId] = record;
 				}

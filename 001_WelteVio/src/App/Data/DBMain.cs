@@ -30,15 +30,15 @@ namespace App.Data
             using (DbCommand cmd = command.CreateCommand(StringTable.ReadString(10505), connection, tx))
             {
                 using var reader = cmd.ExecuteReader();
-                int o0 = reader.GetOrdinal(StringTable.ReadString(10568));
-                int o1 = reader.GetOrdinal(StringTable.ReadString(10581));
+                int keyOrdinal = reader.GetOrdinal(StringTable.ReadString(10568));
+                int linkedKeyOrdinal = reader.GetOrdinal(StringTable.ReadString(10581));
 
                 while (reader.Read())
                 {
                     var item = new KeyMapping();
 
-                    if (o0 >= 0) item._key = (long)reader.GetValue(o0);
-                    if (o1 >= 0) item._linkedKey = reader.IsDBNull(o1) ? null : reader.GetValue(o1) as long?;
+                    if (keyOrdinal >= 0) item._key = (long)reader.GetValue(keyOrdinal);
+                    if (linkedKeyOrdinal >= 0) item._linkedKey = reader.IsDBNull(linkedKeyOrdinal) ? null : reader.GetValue(linkedKeyOrdinal) as long?;
 
                     data[item.Key] = item;
                 }
@@ -104,35 +104,35 @@ namespace App.Data
             using (DbCommand cmd = command.CreateCommand(StringTable.ReadString(10594), connection, tx))
             {
                 using var reader = cmd.ExecuteReader();
-                int o0 = reader.GetOrdinal(StringTable.ReadString(10633));
-                int o1 = reader.GetOrdinal(StringTable.ReadString(10652));
-                int o2 = reader.GetOrdinal(StringTable.ReadString(10663));
-                int o3 = reader.GetOrdinal(StringTable.ReadString(10684));
-                int o4 = reader.GetOrdinal(StringTable.ReadString(9926));
-                int o5 = reader.GetOrdinal(StringTable.ReadString(9876));
-                int o6 = reader.GetOrdinal(StringTable.ReadString(9901));
-                int o7 = reader.GetOrdinal(StringTable.ReadString(10717));
-                int o8 = reader.GetOrdinal(StringTable.ReadString(10750));
-                int o9 = reader.GetOrdinal(StringTable.ReadString(10773));
-                int o10 = reader.GetOrdinal(StringTable.ReadString(10806));
-                int o11 = reader.GetOrdinal(StringTable.ReadString(10823));
+                int trackIDOrdinal = reader.GetOrdinal(StringTable.ReadString(10633));
+                int nameOrdinal = reader.GetOrdinal(StringTable.ReadString(10652));
+                int artistOrdinal = reader.GetOrdinal(StringTable.ReadString(10663));
+                int durationOrdinal = reader.GetOrdinal(StringTable.ReadString(10684));
+                int sizeOrdinal = reader.GetOrdinal(StringTable.ReadString(9926));
+                int artworkOrdinal = reader.GetOrdinal(StringTable.ReadString(9876));
+                int ratingOrdinal = reader.GetOrdinal(StringTable.ReadString(9901));
+                int playCountOrdinal = reader.GetOrdinal(StringTable.ReadString(10717));
+                int yearOrdinal = reader.GetOrdinal(StringTable.ReadString(10750));
+                int discNumberOrdinal = reader.GetOrdinal(StringTable.ReadString(10773));
+                int genreOrdinal = reader.GetOrdinal(StringTable.ReadString(10806));
+                int lastPlayedOrdinal = reader.GetOrdinal(StringTable.ReadString(10823));
 
                 while (reader.Read())
                 {
                     var item = new TrackRecord2();
 
-                    if (o0 >= 0) item._trackID = (long)reader.GetValue(o0);
-                    if (o1 >= 0) item._name = reader.IsDBNull(o1) ? null : reader.GetValue(o1) as string;
-                    if (o2 >= 0) item._artist = reader.IsDBNull(o2) ? null : reader.GetValue(o2) as string;
-                    if (o3 >= 0) item._duration = (long)reader.GetValue(o3);
-                    if (o4 >= 0) item._size = (long)reader.GetValue(o4);
-                    if (o5 >= 0) item._artwork = reader.IsDBNull(o5) ? null : reader.GetValue(o5) as byte[];
-                    if (o6 >= 0) item._rating = (long)reader.GetValue(o6);
-                    if (o7 >= 0) item._playCount = (long)reader.GetValue(o7);
-                    if (o8 >= 0) item._year = (long)reader.GetValue(o8);
-                    if (o9 >= 0) item._discNumber = (long)reader.GetValue(o9);
-                    if (o10 >= 0) item._genre = reader.IsDBNull(o10) ? null : reader.GetValue(o10) as string;
-                    if (o11 >= 0) item._lastPlayed = reader.IsDBNull(o11) ? null : reader.GetValue(o11) as long?;
+                    if (trackIDOrdinal >= 0) item._trackID = (long)reader.GetValue(trackIDOrdinal);
+                    if (nameOrdinal >= 0) item._name = reader.IsDBNull(nameOrdinal) ? null : reader.GetValue(nameOrdinal) as string;
+                    if (artistOrdinal >= 0) item._artist = reader.IsDBNull(artistOrdinal) ? null : reader.GetValue(artistOrdinal) as string;
+                    if (durationOrdinal >= 0) item._duration = (long)reader.GetValue(durationOrdinal);
+                    if (sizeOrdinal >= 0) item._size = (long)reader.GetValue(sizeOrdinal);
+                    if (artworkOrdinal >= 0) item._artwork = reader.IsDBNull(artworkOrdinal) ? null : reader.GetValue(artworkOrdinal) as byte[];
+                    if (ratingOrdinal >= 0) item._rating = (long)reader.GetValue(ratingOrdinal);
+                    if (playCountOrdinal >= 0) item._playCount = (long)reader.GetValue(playCountOrdinal);
+                    if (yearOrdinal >= 0) item._year = (long)reader.GetValue(yearOrdinal);
+                    if (discNumberOrdinal >= 0) item._discNumber = (long)reader.GetValue(discNumberOrdinal);
+                    if (genreOrdinal >= 0) item._genre = reader.IsDBNull(genreOrdinal) ? null : reader.GetValue(genreOrdinal) as string;
+                    if (lastPlayedOrdinal >= 0) item._lastPlayed = reader.IsDBNull(lastPlayedOrdinal) ? null : reader.GetValue(lastPlayedOrdinal) as long?;
 
                     data[item.TrackId] = item;
                 }
@@ -277,67 +277,67 @@ namespace App.Data
             using (DbCommand cmd = command.CreateCommand(StringTable.ReadString(10850), connection, tx))
             {
                 using var reader = cmd.ExecuteReader();
-                int o0 = reader.GetOrdinal(StringTable.ReadString(10014));
-                int o1 = reader.GetOrdinal(StringTable.ReadString(10887));
-                int o2 = reader.GetOrdinal(StringTable.ReadString(10908));
-                int o3 = reader.GetOrdinal(StringTable.ReadString(10931));
-                int o4 = reader.GetOrdinal(StringTable.ReadString(9733));
-                int o5 = reader.GetOrdinal(StringTable.ReadString(10970));
-                int o6 = reader.GetOrdinal(StringTable.ReadString(11005));
-                int o7 = reader.GetOrdinal(StringTable.ReadString(11056));
-                int o8 = reader.GetOrdinal(StringTable.ReadString(11091));
-                int o9 = reader.GetOrdinal(StringTable.ReadString(10633));
-                int o10 = reader.GetOrdinal(StringTable.ReadString(11142));
-                int o11 = reader.GetOrdinal(StringTable.ReadString(11165));
-                int o12 = reader.GetOrdinal(StringTable.ReadString(10684));
-                int o13 = reader.GetOrdinal(StringTable.ReadString(11204));
-                int o14 = reader.GetOrdinal(StringTable.ReadString(11241));
-                int o15 = reader.GetOrdinal(StringTable.ReadString(10203));
-                int o16 = reader.GetOrdinal(StringTable.ReadString(11294));
-                int o17 = reader.GetOrdinal(StringTable.ReadString(11323));
-                int o18 = reader.GetOrdinal(StringTable.ReadString(11368));
-                int o19 = reader.GetOrdinal(StringTable.ReadString(11385));
-                int o20 = reader.GetOrdinal(StringTable.ReadString(11408));
-                int o21 = reader.GetOrdinal(StringTable.ReadString(11447));
-                int o22 = reader.GetOrdinal(StringTable.ReadString(11470));
-                int o23 = reader.GetOrdinal(StringTable.ReadString(10116));
-                int o24 = reader.GetOrdinal(StringTable.ReadString(11495));
-                int o25 = reader.GetOrdinal(StringTable.ReadString(11526));
-                int o26 = reader.GetOrdinal(StringTable.ReadString(11553));
-                int o27 = reader.GetOrdinal(StringTable.ReadString(11576));
+                int idOrdinal = reader.GetOrdinal(StringTable.ReadString(10014));
+                int kindCodeOrdinal = reader.GetOrdinal(StringTable.ReadString(10887));
+                int parentIDOrdinal = reader.GetOrdinal(StringTable.ReadString(10908));
+                int seriesIDOrdinal = reader.GetOrdinal(StringTable.ReadString(10931));
+                int seasonIDOrdinal = reader.GetOrdinal(StringTable.ReadString(9733));
+                int episodeNumberOrdinal = reader.GetOrdinal(StringTable.ReadString(10970));
+                int trackNumberOrdinal = reader.GetOrdinal(StringTable.ReadString(11005));
+                int discCountOrdinal = reader.GetOrdinal(StringTable.ReadString(11056));
+                int bitrateOrdinal = reader.GetOrdinal(StringTable.ReadString(11091));
+                int trackIDOrdinal = reader.GetOrdinal(StringTable.ReadString(10633));
+                int widthOrdinal = reader.GetOrdinal(StringTable.ReadString(11142));
+                int heightOrdinal = reader.GetOrdinal(StringTable.ReadString(11165));
+                int durationOrdinal = reader.GetOrdinal(StringTable.ReadString(10684));
+                int sampleRateOrdinal = reader.GetOrdinal(StringTable.ReadString(11204));
+                int channelsOrdinal = reader.GetOrdinal(StringTable.ReadString(11241));
+                int rankOrdinal = reader.GetOrdinal(StringTable.ReadString(10203));
+                int fileSizeOrdinal = reader.GetOrdinal(StringTable.ReadString(11294));
+                int playCountOrdinal = reader.GetOrdinal(StringTable.ReadString(11323));
+                int skipCountOrdinal = reader.GetOrdinal(StringTable.ReadString(11368));
+                int flagsOrdinal = reader.GetOrdinal(StringTable.ReadString(11385));
+                int revisionOrdinal = reader.GetOrdinal(StringTable.ReadString(11408));
+                int startTimeOrdinal = reader.GetOrdinal(StringTable.ReadString(11447));
+                int stopTimeOrdinal = reader.GetOrdinal(StringTable.ReadString(11470));
+                int scoreOrdinal = reader.GetOrdinal(StringTable.ReadString(10116));
+                int lastPlayedDateOrdinal = reader.GetOrdinal(StringTable.ReadString(11495));
+                int userRatingOrdinal = reader.GetOrdinal(StringTable.ReadString(11526));
+                int addedDateOrdinal = reader.GetOrdinal(StringTable.ReadString(11553));
+                int modifiedDateOrdinal = reader.GetOrdinal(StringTable.ReadString(11576));
 
                 while (reader.Read())
                 {
                     var item = new MediaItem3();
 
-                    if (o0 >= 0) item._id = (long)reader.GetValue(o0);
-                    if (o1 >= 0) item._kindCode = (long)reader.GetValue(o1);
-                    if (o2 >= 0) item._parentID = (long)reader.GetValue(o2);
-                    if (o3 >= 0) item._seriesID = (long)reader.GetValue(o3);
-                    if (o4 >= 0) item._seasonID = (long)reader.GetValue(o4);
-                    if (o5 >= 0) item._episodeNumber = (long)reader.GetValue(o5);
-                    if (o6 >= 0) item._trackNumber = (long)reader.GetValue(o6);
-                    if (o7 >= 0) item._discCount = (long)reader.GetValue(o7);
-                    if (o8 >= 0) item._bitrate = (long)reader.GetValue(o8);
-                    if (o9 >= 0) item._trackID = (long)reader.GetValue(o9);
-                    if (o10 >= 0) item._width = (long)reader.GetValue(o10);
-                    if (o11 >= 0) item._height = (long)reader.GetValue(o11);
-                    if (o12 >= 0) item._duration = (long)reader.GetValue(o12);
-                    if (o13 >= 0) item._sampleRate = (long)reader.GetValue(o13);
-                    if (o14 >= 0) item._channels = (long)reader.GetValue(o14);
-                    if (o15 >= 0) item._rank = (long)reader.GetValue(o15);
-                    if (o16 >= 0) item._fileSize = (long)reader.GetValue(o16);
-                    if (o17 >= 0) item._playCount = (long)reader.GetValue(o17);
-                    if (o18 >= 0) item._skipCount = (long)reader.GetValue(o18);
-                    if (o19 >= 0) item._flags = (long)reader.GetValue(o19);
-                    if (o20 >= 0) item._revision = (long)reader.GetValue(o20);
-                    if (o21 >= 0) item._startTime = reader.IsDBNull(o21) ? null : reader.GetValue(o21) as long?;
-                    if (o22 >= 0) item._stopTime = reader.IsDBNull(o22) ? null : reader.GetValue(o22) as long?;
-                    if (o23 >= 0) item._score = (long)reader.GetValue(o23);
-                    if (o24 >= 0) item._lastPlayedDate = reader.IsDBNull(o24) ? null : reader.GetValue(o24) as long?;
-                    if (o25 >= 0) item._userRating = (long)reader.GetValue(o25);
-                    if (o26 >= 0) item._addedDate = reader.IsDBNull(o26) ? null : reader.GetValue(o26) as long?;
-                    if (o27 >= 0) item._modifiedDate = reader.IsDBNull(o27) ? null : reader.GetValue(o27) as long?;
+                    if (idOrdinal >= 0) item._id = (long)reader.GetValue(idOrdinal);
+                    if (kindCodeOrdinal >= 0) item._kindCode = (long)reader.GetValue(kindCodeOrdinal);
+                    if (parentIDOrdinal >= 0) item._parentID = (long)reader.GetValue(parentIDOrdinal);
+                    if (seriesIDOrdinal >= 0) item._seriesID = (long)reader.GetValue(seriesIDOrdinal);
+                    if (seasonIDOrdinal >= 0) item._seasonID = (long)reader.GetValue(seasonIDOrdinal);
+                    if (episodeNumberOrdinal >= 0) item._episodeNumber = (long)reader.GetValue(episodeNumberOrdinal);
+                    if (trackNumberOrdinal >= 0) item._trackNumber = (long)reader.GetValue(trackNumberOrdinal);
+                    if (discCountOrdinal >= 0) item._discCount = (long)reader.GetValue(discCountOrdinal);
+                    if (bitrateOrdinal >= 0) item._bitrate = (long)reader.GetValue(bitrateOrdinal);
+                    if (trackIDOrdinal >= 0) item._trackID = (long)reader.GetValue(trackIDOrdinal);
+                    if (widthOrdinal >= 0) item._width = (long)reader.GetValue(widthOrdinal);
+                    if (heightOrdinal >= 0) item._height = (long)reader.GetValue(heightOrdinal);
+                    if (durationOrdinal >= 0) item._duration = (long)reader.GetValue(durationOrdinal);
+                    if (sampleRateOrdinal >= 0) item._sampleRate = (long)reader.GetValue(sampleRateOrdinal);
+                    if (channelsOrdinal >= 0) item._channels = (long)reader.GetValue(channelsOrdinal);
+                    if (rankOrdinal >= 0) item._rank = (long)reader.GetValue(rankOrdinal);
+                    if (fileSizeOrdinal >= 0) item._fileSize = (long)reader.GetValue(fileSizeOrdinal);
+                    if (playCountOrdinal >= 0) item._playCount = (long)reader.GetValue(playCountOrdinal);
+                    if (skipCountOrdinal >= 0) item._skipCount = (long)reader.GetValue(skipCountOrdinal);
+                    if (flagsOrdinal >= 0) item._flags = (long)reader.GetValue(flagsOrdinal);
+                    if (revisionOrdinal >= 0) item._revision = (long)reader.GetValue(revisionOrdinal);
+                    if (startTimeOrdinal >= 0) item._startTime = reader.IsDBNull(startTimeOrdinal) ? null : reader.GetValue(startTimeOrdinal) as long?;
+                    if (stopTimeOrdinal >= 0) item._stopTime = reader.IsDBNull(stopTimeOrdinal) ? null : reader.GetValue(stopTimeOrdinal) as long?;
+                    if (scoreOrdinal >= 0) item._score = (long)reader.GetValue(scoreOrdinal);
+                    if (lastPlayedDateOrdinal >= 0) item._lastPlayedDate = reader.IsDBNull(lastPlayedDateOrdinal) ? null : reader.GetValue(lastPlayedDateOrdinal) as long?;
+                    if (userRatingOrdinal >= 0) item._userRating = (long)reader.GetValue(userRatingOrdinal);
+                    if (addedDateOrdinal >= 0) item._addedDate = reader.IsDBNull(addedDateOrdinal) ? null : reader.GetValue(addedDateOrdinal) as long?;
+                    if (modifiedDateOrdinal >= 0) item._modifiedDate = reader.IsDBNull(modifiedDateOrdinal) ? null : reader.GetValue(modifiedDateOrdinal) as long?;
 
                     data[item.Id] = item;
                 }

@@ -206,128 +206,128 @@ namespace App.Data
 			using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(18894), connection, transaction))
 			{
 				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-				int ordinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
-				int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
-				int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
-				int ordinal4 = dbDataReader.GetOrdinal(StringTable.ReadString(18949));
-				int ordinal5 = dbDataReader.GetOrdinal(StringTable.ReadString(18968));
-				int ordinal6 = dbDataReader.GetOrdinal(StringTable.ReadString(18985));
-				int ordinal7 = dbDataReader.GetOrdinal(StringTable.ReadString(18678));
-				int ordinal8 = dbDataReader.GetOrdinal(StringTable.ReadString(19000));
-				int ordinal9 = dbDataReader.GetOrdinal(StringTable.ReadString(19025));
-				int ordinal10 = dbDataReader.GetOrdinal(StringTable.ReadString(19056));
-				int ordinal11 = dbDataReader.GetOrdinal(StringTable.ReadString(19087));
-				int ordinal12 = dbDataReader.GetOrdinal(StringTable.ReadString(19100));
-				int ordinal13 = dbDataReader.GetOrdinal(StringTable.ReadString(19143));
-				int ordinal14 = dbDataReader.GetOrdinal(StringTable.ReadString(19168));
-				int ordinal15 = dbDataReader.GetOrdinal(StringTable.ReadString(19203));
-				int ordinal16 = dbDataReader.GetOrdinal(StringTable.ReadString(19224));
-				int ordinal17 = dbDataReader.GetOrdinal(StringTable.ReadString(19245));
-				int ordinal18 = dbDataReader.GetOrdinal(StringTable.ReadString(18870));
-				int ordinal19 = dbDataReader.GetOrdinal(StringTable.ReadString(19264));
-				int ordinal20 = dbDataReader.GetOrdinal(StringTable.ReadString(19309));
-				int ordinal21 = dbDataReader.GetOrdinal(StringTable.ReadString(18883));
-				int ordinal22 = dbDataReader.GetOrdinal(StringTable.ReadString(19340));
-				int ordinal23 = dbDataReader.GetOrdinal(StringTable.ReadString(19367));
-				int ordinal24 = dbDataReader.GetOrdinal(StringTable.ReadString(19394));
+				int recordIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
+				int numberOneOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
+				int numberTwoOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
+				int numberThreeOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18949));
+				int numberFourOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18968));
+				int numberFiveOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18985));
+				int numberSixOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18678));
+				int numberSevenOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19000));
+				int numberEightOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19025));
+				int numberNineOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19056));
+				int numberTenOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19087));
+				int numberElevenOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19100));
+				int ratioOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19143));
+				int weightOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19168));
+				int scoreOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19203));
+				int titleOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19224));
+				int subtitleOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19245));
+				int authorOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18870));
+				int remarksOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19264));
+				int thumbnailOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19309));
+				int previewOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18883));
+				int contentOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19340));
+				int attachmentOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19367));
+				int signatureOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(19394));
 				while (dbDataReader.Read())
 				{
 					FullRecord record = new FullRecord();
-					if (ordinal >= 0)
+					if (recordIdOrdinal >= 0)
 					{
-						record.recordId = (long)dbDataReader.GetValue(ordinal);
+						record.recordId = (long)dbDataReader.GetValue(recordIdOrdinal);
 					}
-					if (ordinal2 >= 0)
+					if (numberOneOrdinal >= 0)
 					{
-						record.numberOne = (dbDataReader.IsDBNull(ordinal2) ? null : (dbDataReader.GetValue(ordinal2) as long?));
+						record.numberOne = (dbDataReader.IsDBNull(numberOneOrdinal) ? null : (dbDataReader.GetValue(numberOneOrdinal) as long?));
 					}
-					if (ordinal3 >= 0)
+					if (numberTwoOrdinal >= 0)
 					{
-						record.numberTwo = (dbDataReader.IsDBNull(ordinal3) ? null : (dbDataReader.GetValue(ordinal3) as long?));
+						record.numberTwo = (dbDataReader.IsDBNull(numberTwoOrdinal) ? null : (dbDataReader.GetValue(numberTwoOrdinal) as long?));
 					}
-					if (ordinal4 >= 0)
+					if (numberThreeOrdinal >= 0)
 					{
-						record.numberThree = (dbDataReader.IsDBNull(ordinal4) ? null : (dbDataReader.GetValue(ordinal4) as long?));
+						record.numberThree = (dbDataReader.IsDBNull(numberThreeOrdinal) ? null : (dbDataReader.GetValue(numberThreeOrdinal) as long?));
 					}
-					if (ordinal5 >= 0)
+					if (numberFourOrdinal >= 0)
 					{
-						record.numberFour = (dbDataReader.IsDBNull(ordinal5) ? null : (dbDataReader.GetValue(ordinal5) as long?));
+						record.numberFour = (dbDataReader.IsDBNull(numberFourOrdinal) ? null : (dbDataReader.GetValue(numberFourOrdinal) as long?));
 					}
-					if (ordinal6 >= 0)
+					if (numberFiveOrdinal >= 0)
 					{
-						record.numberFive = (dbDataReader.IsDBNull(ordinal6) ? null : (dbDataReader.GetValue(ordinal6) as long?));
+						record.numberFive = (dbDataReader.IsDBNull(numberFiveOrdinal) ? null : (dbDataReader.GetValue(numberFiveOrdinal) as long?));
 					}
-					if (ordinal7 >= 0)
+					if (numberSixOrdinal >= 0)
 					{
-						record.numberSix = (dbDataReader.IsDBNull(ordinal7) ? null : (dbDataReader.GetValue(ordinal7) as long?));
+						record.numberSix = (dbDataReader.IsDBNull(numberSixOrdinal) ? null : (dbDataReader.GetValue(numberSixOrdinal) as long?));
 					}
-					if (ordinal8 >= 0)
+					if (numberSevenOrdinal >= 0)
 					{
-						record.numberSeven = (dbDataReader.IsDBNull(ordinal8) ? null : (dbDataReader.GetValue(ordinal8) as long?));
+						record.numberSeven = (dbDataReader.IsDBNull(numberSevenOrdinal) ? null : (dbDataReader.GetValue(numberSevenOrdinal) as long?));
 					}
-					if (ordinal9 >= 0)
+					if (numberEightOrdinal >= 0)
 					{
-						record.numberEight = (dbDataReader.IsDBNull(ordinal9) ? null : (dbDataReader.GetValue(ordinal9) as long?));
+						record.numberEight = (dbDataReader.IsDBNull(numberEightOrdinal) ? null : (dbDataReader.GetValue(numberEightOrdinal) as long?));
 					}
-					if (ordinal10 >= 0)
+					if (numberNineOrdinal >= 0)
 					{
-						record.numberNine = (dbDataReader.IsDBNull(ordinal10) ? null : (dbDataReader.GetValue(ordinal10) as long?));
+						record.numberNine = (dbDataReader.IsDBNull(numberNineOrdinal) ? null : (dbDataReader.GetValue(numberNineOrdinal) as long?));
 					}
-					if (ordinal11 >= 0)
+					if (numberTenOrdinal >= 0)
 					{
-						record.numberTen = (dbDataReader.IsDBNull(ordinal11) ? null : (dbDataReader.GetValue(ordinal11) as long?));
+						record.numberTen = (dbDataReader.IsDBNull(numberTenOrdinal) ? null : (dbDataReader.GetValue(numberTenOrdinal) as long?));
 					}
-					if (ordinal12 >= 0)
+					if (numberElevenOrdinal >= 0)
 					{
-						record.numberEleven = (dbDataReader.IsDBNull(ordinal12) ? null : (dbDataReader.GetValue(ordinal12) as long?));
+						record.numberEleven = (dbDataReader.IsDBNull(numberElevenOrdinal) ? null : (dbDataReader.GetValue(numberElevenOrdinal) as long?));
 					}
-					if (ordinal13 >= 0)
+					if (ratioOrdinal >= 0)
 					{
-						record.ratio = (dbDataReader.IsDBNull(ordinal13) ? null : new double?(dbDataReader.GetDouble(ordinal13)));
+						record.ratio = (dbDataReader.IsDBNull(ratioOrdinal) ? null : new double?(dbDataReader.GetDouble(ratioOrdinal)));
 					}
-					if (ordinal14 >= 0)
+					if (weightOrdinal >= 0)
 					{
-						record.weight = (dbDataReader.IsDBNull(ordinal14) ? null : new double?(dbDataReader.GetDouble(ordinal14)));
+						record.weight = (dbDataReader.IsDBNull(weightOrdinal) ? null : new double?(dbDataReader.GetDouble(weightOrdinal)));
 					}
-					if (ordinal15 >= 0)
+					if (scoreOrdinal >= 0)
 					{
-						record.score = (dbDataReader.IsDBNull(ordinal15) ? null : (dbDataReader.GetValue(ordinal15) as double?));
+						record.score = (dbDataReader.IsDBNull(scoreOrdinal) ? null : (dbDataReader.GetValue(scoreOrdinal) as double?));
 					}
-					if (ordinal16 >= 0)
+					if (titleOrdinal >= 0)
 					{
-						record.title = (dbDataReader.IsDBNull(ordinal16) ? null : (dbDataReader.GetValue(ordinal16) as string));
+						record.title = (dbDataReader.IsDBNull(titleOrdinal) ? null : (dbDataReader.GetValue(titleOrdinal) as string));
 					}
-					if (ordinal17 >= 0)
+					if (subtitleOrdinal >= 0)
 					{
-						record.subtitle = (dbDataReader.IsDBNull(ordinal17) ? null : (dbDataReader.GetValue(ordinal17) as string));
+						record.subtitle = (dbDataReader.IsDBNull(subtitleOrdinal) ? null : (dbDataReader.GetValue(subtitleOrdinal) as string));
 					}
-					if (ordinal18 >= 0)
+					if (authorOrdinal >= 0)
 					{
-						record.author = (dbDataReader.IsDBNull(ordinal18) ? null : (dbDataReader.GetValue(ordinal18) as string));
+						record.author = (dbDataReader.IsDBNull(authorOrdinal) ? null : (dbDataReader.GetValue(authorOrdinal) as string));
 					}
-					if (ordinal19 >= 0)
+					if (remarksOrdinal >= 0)
 					{
-						record.remarks = (dbDataReader.IsDBNull(ordinal19) ? null : (dbDataReader.GetValue(ordinal19) as string));
+						record.remarks = (dbDataReader.IsDBNull(remarksOrdinal) ? null : (dbDataReader.GetValue(remarksOrdinal) as string));
 					}
-					if (ordinal20 >= 0)
+					if (thumbnailOrdinal >= 0)
 					{
-						record.thumbnail = (dbDataReader.IsDBNull(ordinal20) ? null : (dbDataReader.GetValue(ordinal20) as byte[]));
+						record.thumbnail = (dbDataReader.IsDBNull(thumbnailOrdinal) ? null : (dbDataReader.GetValue(thumbnailOrdinal) as byte[]));
 					}
-					if (ordinal21 >= 0)
+					if (previewOrdinal >= 0)
 					{
-						record.preview = (dbDataReader.IsDBNull(ordinal21) ? null : (dbDataReader.GetValue(ordinal21) as byte[]));
+						record.preview = (dbDataReader.IsDBNull(previewOrdinal) ? null : (dbDataReader.GetValue(previewOrdinal) as byte[]));
 					}
-					if (ordinal22 >= 0)
+					if (contentOrdinal >= 0)
 					{
-						record.content = (dbDataReader.IsDBNull(ordinal22) ? null : (dbDataReader.GetValue(ordinal22) as byte[]));
+						record.content = (dbDataReader.IsDBNull(contentOrdinal) ? null : (dbDataReader.GetValue(contentOrdinal) as byte[]));
 					}
-					if (ordinal23 >= 0)
+					if (attachmentOrdinal >= 0)
 					{
-						record.attachment = (dbDataReader.IsDBNull(ordinal23) ? null : (dbDataReader.GetValue(ordinal23) as byte[]));
+						record.attachment = (dbDataReader.IsDBNull(attachmentOrdinal) ? null : (dbDataReader.GetValue(attachmentOrdinal) as byte[]));
 					}
-					if (ordinal24 >= 0)
+					if (signatureOrdinal >= 0)
 					{
-						record.signature = (dbDataReader.IsDBNull(ordinal24) ? null : (dbDataReader.GetValue(ordinal24) as byte[]));
+						record.signature = (dbDataReader.IsDBNull(signatureOrdinal) ? null : (dbDataReader.GetValue(signatureOrdinal) as byte[]));
 					}
 					dictionary[record.recordId] = record;
 				}

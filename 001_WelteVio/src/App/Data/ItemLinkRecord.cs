@@ -61,24 +61,24 @@ namespace App.Data
       using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(18341), connection, transaction))
       {
         using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-        int ordinal1 = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
-        int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
-        int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
-        int ordinal4 = dbDataReader.GetOrdinal(StringTable.ReadString(18241));
-        int ordinal5 = dbDataReader.GetOrdinal(StringTable.ReadString(18390));
+        int idOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
+        int parentIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
+        int ownerIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
+        int reviewerIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18241));
+        int linkedIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18390));
         while (dbDataReader.Read())
         {
           ItemLinkRecord link = new ItemLinkRecord();
-          if (ordinal1 >= 0)
-            link.id = (long) dbDataReader.GetValue(ordinal1);
-          if (ordinal2 >= 0)
-            link.parentId = dbDataReader.IsDBNull(ordinal2) ? new long?() : dbDataReader.GetValue(ordinal2) as long?;
-          if (ordinal3 >= 0)
-            link.ownerId = dbDataReader.IsDBNull(ordinal3) ? new long?() : dbDataReader.GetValue(ordinal3) as long?;
-          if (ordinal4 >= 0)
-            link.reviewerId = dbDataReader.IsDBNull(ordinal4) ? new long?() : dbDataReader.GetValue(ordinal4) as long?;
-          if (ordinal5 >= 0)
-            link.linkedId = dbDataReader.IsDBNull(ordinal5) ? new long?() : dbDataReader.GetValue(ordinal5) as long?;
+          if (idOrdinal >= 0)
+            link.id = (long) dbDataReader.GetValue(idOrdinal);
+          if (parentIdOrdinal >= 0)
+            link.parentId = dbDataReader.IsDBNull(parentIdOrdinal) ? new long?() : dbDataReader.GetValue(parentIdOrdinal) as long?;
+          if (ownerIdOrdinal >= 0)
+            link.ownerId = dbDataReader.IsDBNull(ownerIdOrdinal) ? new long?() : dbDataReader.GetValue(ownerIdOrdinal) as long?;
+          if (reviewerIdOrdinal >= 0)
+            link.reviewerId = dbDataReader.IsDBNull(reviewerIdOrdinal) ? new long?() : dbDataReader.GetValue(reviewerIdOrdinal) as long?;
+          if (linkedIdOrdinal >= 0)
+            link.linkedId = dbDataReader.IsDBNull(linkedIdOrdinal) ? new long?() : dbDataReader.GetValue(linkedIdOrdinal) as long?;
           dictionary[link.id] = link;
         }
       }

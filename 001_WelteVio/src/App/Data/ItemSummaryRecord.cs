@@ -97,36 +97,36 @@ namespace App.Data
       using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(18190), connection, transaction))
       {
         using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-        int ordinal1 = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
-        int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
-        int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
-        int ordinal4 = dbDataReader.GetOrdinal(StringTable.ReadString(18241));
-        int ordinal5 = dbDataReader.GetOrdinal(StringTable.ReadString(17972));
-        int ordinal6 = dbDataReader.GetOrdinal(StringTable.ReadString(17985));
-        int ordinal7 = dbDataReader.GetOrdinal(StringTable.ReadString(18264));
-        int ordinal8 = dbDataReader.GetOrdinal(StringTable.ReadString(18287));
-        int ordinal9 = dbDataReader.GetOrdinal(StringTable.ReadString(18310));
+        int idOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
+        int parentIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
+        int ownerIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
+        int reviewerIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18241));
+        int revisionOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17972));
+        int sequenceOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17985));
+        int priorityOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18264));
+        int titleOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18287));
+        int imageOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18310));
         while (dbDataReader.Read())
         {
           ItemSummaryRecord summary = new ItemSummaryRecord();
-          if (ordinal1 >= 0)
-            summary.id = (long) dbDataReader.GetValue(ordinal1);
-          if (ordinal2 >= 0)
-            summary.parentId = dbDataReader.IsDBNull(ordinal2) ? new long?() : dbDataReader.GetValue(ordinal2) as long?;
-          if (ordinal3 >= 0)
-            summary.ownerId = dbDataReader.IsDBNull(ordinal3) ? new long?() : dbDataReader.GetValue(ordinal3) as long?;
-          if (ordinal4 >= 0)
-            summary.reviewerId = dbDataReader.IsDBNull(ordinal4) ? new long?() : dbDataReader.GetValue(ordinal4) as long?;
-          if (ordinal5 >= 0)
-            summary.revision = dbDataReader.IsDBNull(ordinal5) ? new long?() : dbDataReader.GetValue(ordinal5) as long?;
-          if (ordinal6 >= 0)
-            summary.sequence = dbDataReader.IsDBNull(ordinal6) ? new long?() : dbDataReader.GetValue(ordinal6) as long?;
-          if (ordinal7 >= 0)
-            summary.priority = dbDataReader.IsDBNull(ordinal7) ? new long?() : dbDataReader.GetValue(ordinal7) as long?;
-          if (ordinal8 >= 0)
-            summary.title = dbDataReader.IsDBNull(ordinal8) ? (string) null : dbDataReader.GetValue(ordinal8) as string;
-          if (ordinal9 >= 0)
-            summary.image = dbDataReader.IsDBNull(ordinal9) ? (byte[]) null : dbDataReader.GetValue(ordinal9) as byte[];
+          if (idOrdinal >= 0)
+            summary.id = (long) dbDataReader.GetValue(idOrdinal);
+          if (parentIdOrdinal >= 0)
+            summary.parentId = dbDataReader.IsDBNull(parentIdOrdinal) ? new long?() : dbDataReader.GetValue(parentIdOrdinal) as long?;
+          if (ownerIdOrdinal >= 0)
+            summary.ownerId = dbDataReader.IsDBNull(ownerIdOrdinal) ? new long?() : dbDataReader.GetValue(ownerIdOrdinal) as long?;
+          if (reviewerIdOrdinal >= 0)
+            summary.reviewerId = dbDataReader.IsDBNull(reviewerIdOrdinal) ? new long?() : dbDataReader.GetValue(reviewerIdOrdinal) as long?;
+          if (revisionOrdinal >= 0)
+            summary.revision = dbDataReader.IsDBNull(revisionOrdinal) ? new long?() : dbDataReader.GetValue(revisionOrdinal) as long?;
+          if (sequenceOrdinal >= 0)
+            summary.sequence = dbDataReader.IsDBNull(sequenceOrdinal) ? new long?() : dbDataReader.GetValue(sequenceOrdinal) as long?;
+          if (priorityOrdinal >= 0)
+            summary.priority = dbDataReader.IsDBNull(priorityOrdinal) ? new long?() : dbDataReader.GetValue(priorityOrdinal) as long?;
+          if (titleOrdinal >= 0)
+            summary.title = dbDataReader.IsDBNull(titleOrdinal) ? (string) null : dbDataReader.GetValue(titleOrdinal) as string;
+          if (imageOrdinal >= 0)
+            summary.image = dbDataReader.IsDBNull(imageOrdinal) ? (byte[]) null : dbDataReader.GetValue(imageOrdinal) as byte[];
           dictionary[summary.id] = summary;
         }
       }

@@ -85,42 +85,42 @@ namespace App.Data
         {
             byte[] _data = Client.Device.InvokeOnDispatcher<byte[], long, uint>(delegate(long position, uint count)
             {
-                byte[] array = new byte[(long)count];
+                byte[] buffer = new byte[(long)count];
                 Int64Range requested = new Int64Range(position, position + count);
-                long num = position;
-                List<RangeCachingStream.CachedChunk> list = new List<RangeCachingStream.CachedChunk>();
+                long copiedTo = position;
+                List<RangeCachingStream.CachedChunk> chunks = new List<RangeCachingStream.CachedChunk>();
                 if (this.IsSpilled)
                 {
                     if (!this.memoryReleased)
                     {
                         this.MergeRanges(this.memoryRanges);
-                        num = this.CopyFromRanges(array, num, requested, this.memoryRanges, this.memoryCache, list);
+                        copiedTo = this.CopyFromRanges(buffer, copiedTo, requested, this.memoryRanges, this.memoryCache, chunks);
                     }
                 }
-                if (num < requested.To)
+                if (copiedTo < requested.To)
                 {
                     this.MergeRanges(this.cachedRanges);
-                    num = this.CopyFromRanges(array, num, requested, this.cachedRanges, this.cacheStream, list);
+                    copiedTo = this.CopyFromRanges(buffer, copiedTo, requested, this.cachedRanges, this.cacheStream, chunks);
                 }
-                if (num < requested.To)
+                if (copiedTo < requested.To)
                 {
-                    byte[] array2;
-                    if (base.ReadBlock(num, (uint)(requested.To - num), out array2))
+                    byte[] deviceData;
+                    if (base.ReadBlock(copiedTo, (uint)(requested.To - copiedTo), out deviceData))
                     {
-                        list.Add(new RangeCachingStream.CachedChunk(num, array2, array2.LongLength));
+                        chunks.Add(new RangeCachingStream.CachedChunk(copiedTo, deviceData, deviceData.LongLength));
                     }
                     else
                     {
                         return null;
                     }
-                    Array.Copy(array2, 0L, array, num - position, (long)array2.Length);
-                    num = requested.To;
+                    Array.Copy(deviceData, 0L, buffer, copiedTo - position, (long)deviceData.Length);
+                    copiedTo = requested.To;
                 }
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < chunks.Count; i++)
                 {
-                    this.AddChunk(list[i]);
+                    this.AddChunk(chunks[i]);
                 }
-                return array;
+                return buffer;
             }, offset, length);
             data = _data;
             return data != null;
@@ -129,37 +129,37 @@ namespace App.Data
         {
             for (int i = 0; i < ranges.Count; i++)
             {
-                Int64Range int64Range = ranges[i];
-                if (int64Range.Overlaps(requested))
+                Int64Range range = ranges[i];
+                if (range.Overlaps(requested))
                 {
                     object obj;
                     Monitor.Enter(obj = source);
                     try
                     {
-                        long num = Math.Max(int64Range.From, requested.From);
-                        if (num > position)
+                        long start = Math.Max(range.From, requested.From);
+                        if (start > position)
                         {
-                            byte[] array;
-                            if (base.ReadBlock(position, (uint)(num - position), out array))
+                            byte[] deviceData;
+                            if (base.ReadBlock(position, (uint)(start - position), out deviceData))
                             {
-                                chunks.Add(new RangeCachingStream.CachedChunk(position, array, array.LongLength));
+                                chunks.Add(new RangeCachingStream.CachedChunk(position, deviceData, deviceData.LongLength));
                             }
                             else
                             {
                                 // the caller reads the rest from the device, or fails
                                 return position;
                             }
-                            Array.Copy(array, 0L, buffer, position - requested.From, array.LongLength);
-                            position = num;
+                            Array.Copy(deviceData, 0L, buffer, position - requested.From, deviceData.LongLength);
+                            position = start;
                         }
-                        long num2 = num - requested.From;
-                        long num3 = Math.Min(int64Range.To - requested.From - num2, requested.Length - num2);
-                        if (source.Position != num)
+                        long bufferOffset = start - requested.From;
+                        long count = Math.Min(range.To - requested.From - bufferOffset, requested.Length - bufferOffset);
+                        if (source.Position != start)
                         {
-                            source.Position = num;
+                            source.Position = start;
                         }
-                        int num4 = source.Read(buffer, (int)num2, (int)num3);
-                        position = Math.Max(position, num + num3);
+                        source.Read(buffer, (int)bufferOffset, (int)count);
+                        position = Math.Max(position, start + count);
                     }
                     finally
                     {
@@ -173,17 +173,17 @@ namespace App.Data
         {
             for (int i = 0; i < ranges.Count - 1; i++)
             {
-                bool flag = true;
-                while (flag)
+                bool merged = true;
+                while (merged)
                 {
-                    flag = false;
+                    merged = false;
                     for (int j = i + 1; j < ranges.Count; )
                     {
                         if (ranges[i].OverlapsOrIsTangential(ranges[j]))
                         {
                             ranges[i] = Int64Range.FromRange(ranges[i].Union(ranges[j]));
                             ranges.RemoveAt(j);
-                            flag = true;
+                            merged = true;
                         }
                         else
                         {
@@ -245,17 +245,17 @@ namespace App.Data
         {
             return Client.Device.InvokeOnDispatcher<bool, ulong>(delegate(ulong requestedSize)
             {
-                long num = this.GetFileInfoSize();
-                long num2 = (long)requestedSize;
+                long currentSize = this.GetFileInfoSize();
+                long newSize = (long)requestedSize;
                 bool resized = base.SetSize(requestedSize);
                 bool result;
                 if (!(result = resized))
                 {
                     return result;
                 }
-                if (num2 != num)
+                if (newSize != currentSize)
                 {
-                    if (num2 > this.spillThreshold)
+                    if (newSize > this.spillThreshold)
                     {
                         this.SpillToFile();
                     }
@@ -263,22 +263,22 @@ namespace App.Data
                     {
                         this.copyCancelation.WaitForFinished();
                     }
-                    this.cacheStream.SetLength(num2);
-                    if (num2 > num)
+                    this.cacheStream.SetLength(newSize);
+                    if (newSize > currentSize)
                     {
-                        this.cachedRanges.Add(new Int64Range(num, num2));
+                        this.cachedRanges.Add(new Int64Range(currentSize, newSize));
                     }
                     else
                     {
                         for (int i = 0; i < this.memoryRanges.Count; )
                         {
-                            if (this.memoryRanges[i].From >= num2)
+                            if (this.memoryRanges[i].From >= newSize)
                             {
                                 this.memoryRanges.RemoveAt(i);
                             }
-                            else if (this.memoryRanges[i].Contains(num2))
+                            else if (this.memoryRanges[i].Contains(newSize))
                             {
-                                this.memoryRanges[i] = Int64Range.FromRange(this.memoryRanges[i].Split(num2)[0]);
+                                this.memoryRanges[i] = Int64Range.FromRange(this.memoryRanges[i].Split(newSize)[0]);
                                 i++;
                             }
                             else
@@ -290,13 +290,13 @@ namespace App.Data
                         {
                             for (int i = 0; i < this.cachedRanges.Count; )
                             {
-                                if (this.cachedRanges[i].From >= num2)
+                                if (this.cachedRanges[i].From >= newSize)
                                 {
                                     this.cachedRanges.RemoveAt(i);
                                 }
-                                else if (this.cachedRanges[i].Contains(num2))
+                                else if (this.cachedRanges[i].Contains(newSize))
                                 {
-                                    this.cachedRanges[i] = Int64Range.FromRange(this.cachedRanges[i].Split(num2)[0]);
+                                    this.cachedRanges[i] = Int64Range.FromRange(this.cachedRanges[i].Split(newSize)[0]);
                                     i++;
                                 }
                                 else
@@ -372,35 +372,35 @@ namespace App.Data
                 list.AddRange(this.cachedRanges);
             }
             this.MergeRanges(list);
-            long num = this.GetFileInfoSize();
-            Int64Range int64Range = new Int64Range(0L, num);
-            long num2 = 0L;
+            long fileSize = this.GetFileInfoSize();
+            Int64Range fileRange = new Int64Range(0L, fileSize);
+            long position = 0L;
             for (int i = 0; i < list.Count; i++)
             {
-                Int64Range int64Range2 = list[i];
-                if (int64Range2.Overlaps(int64Range))
+                Int64Range range = list[i];
+                if (range.Overlaps(fileRange))
                 {
                     object obj;
                     Monitor.Enter(obj = this.cacheStream);
                     try
                     {
-                        long num3 = Math.Max(int64Range2.From, int64Range.From);
-                        if (num3 > num2)
+                        long start = Math.Max(range.From, fileRange.From);
+                        if (start > position)
                         {
-                            byte[] array;
-                            if (base.ReadBlock(num2, (uint)(num3 - num2), out array))
+                            byte[] deviceData;
+                            if (base.ReadBlock(position, (uint)(start - position), out deviceData))
                             {
-                                this.AddChunk(new RangeCachingStream.CachedChunk(num2, array, array.LongLength));
+                                this.AddChunk(new RangeCachingStream.CachedChunk(position, deviceData, deviceData.LongLength));
                             }
                             else
                             {
-                                array = new byte[num3 - num2];
+                                deviceData = new byte[start - position];
                             }
-                            num2 = num3;
+                            position = start;
                         }
-                        long num4 = num3 - int64Range.From;
-                        long num5 = Math.Min(int64Range2.To - int64Range.From - num4, int64Range.Length - num4);
-                        num2 += num5;
+                        long offset = start - fileRange.From;
+                        long count = Math.Min(range.To - fileRange.From - offset, fileRange.Length - offset);
+                        position += count;
                     }
                     finally
                     {
@@ -408,22 +408,22 @@ namespace App.Data
                     }
                 }
             }
-            if (num2 < int64Range.To)
+            if (position < fileRange.To)
             {
-                byte[] array2;
-                if (base.ReadBlock(num2, (uint)(int64Range.To - num2), out array2))
+                byte[] tail;
+                if (base.ReadBlock(position, (uint)(fileRange.To - position), out tail))
                 {
-                    this.AddChunk(new RangeCachingStream.CachedChunk(num2, array2, array2.LongLength));
+                    this.AddChunk(new RangeCachingStream.CachedChunk(position, tail, tail.LongLength));
                 }
                 else
                 {
-                    array2 = new byte[int64Range.To - num2];
+                    tail = new byte[fileRange.To - position];
                 }
-                num2 = int64Range.To;
+                position = fileRange.To;
             }
-            if (this.cacheStream.Length > num)
+            if (this.cacheStream.Length > fileSize)
             {
-                this.cacheStream.SetLength(num);
+                this.cacheStream.SetLength(fileSize);
             }
         }
         private void SpillToFile()
@@ -460,10 +460,10 @@ namespace App.Data
         }
         private void CopyMemoryToFile()
         {
-            int num = 65536;
-            byte[] array = new byte[num];
-            int num2 = 0;
-            int num3 = 0;
+            int bufferSize = 65536;
+            byte[] buffer = new byte[bufferSize];
+            int read = 0;
+            int position = 0;
             if (!this.copyCancelation.IsCancelationRequested)
             {
                 bool isCancelationRequested;
@@ -473,22 +473,22 @@ namespace App.Data
                     Monitor.Enter(obj = this.memoryCache);
                     try
                     {
-                        if (this.memoryCache.Position != (long)num3)
+                        if (this.memoryCache.Position != position)
                         {
-                            this.memoryCache.Position = (long)num3;
+                            this.memoryCache.Position = position;
                         }
-                        num2 = this.memoryCache.Read(array, 0, num);
-                        if (num2 > 0)
+                        read = this.memoryCache.Read(buffer, 0, bufferSize);
+                        if (read > 0)
                         {
                             object obj2;
                             Monitor.Enter(obj2 = this.cacheStream);
                             try
                             {
-                                if (this.cacheStream.Position != (long)num3)
+                                if (this.cacheStream.Position != position)
                                 {
-                                    this.cacheStream.Position = (long)num3;
+                                    this.cacheStream.Position = position;
                                 }
-                                this.cacheStream.Write(array, 0, num2);
+                                this.cacheStream.Write(buffer, 0, read);
                             }
                             finally
                             {
@@ -500,8 +500,8 @@ namespace App.Data
                     {
                         Monitor.Exit(obj);
                     }
-                    num3 += num2;
-                    if (num2 <= 0)
+                    position += read;
+                    if (read <= 0)
                     {
                         break;
                     }

@@ -46,28 +46,28 @@ namespace App.Data
 			using (DbCommand dbCommand = database.CreateCommand(StringTable.ReadString(19429), connection, transaction))
 			{
 				using DbDataReader dbDataReader = dbCommand.ExecuteReader();
-				int ordinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
-				int ordinal2 = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
-				int ordinal3 = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
-				int ordinal4 = dbDataReader.GetOrdinal(StringTable.ReadString(18870));
+				int recordIdOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17568));
+				int numberOneOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17577));
+				int numberTwoOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(17588));
+				int authorOrdinal = dbDataReader.GetOrdinal(StringTable.ReadString(18870));
 				while (dbDataReader.Read())
 				{
 					SummaryRecord3 record = new SummaryRecord3();
-					if (ordinal >= 0)
+					if (recordIdOrdinal >= 0)
 					{
-						record.recordId = (long)dbDataReader.GetValue(ordinal);
+						record.recordId = (long)dbDataReader.GetValue(recordIdOrdinal);
 					}
-					if (ordinal2 >= 0)
+					if (numberOneOrdinal >= 0)
 					{
-						record.numberOne = (dbDataReader.IsDBNull(ordinal2) ? null : (dbDataReader.GetValue(ordinal2) as long?));
+						record.numberOne = (dbDataReader.IsDBNull(numberOneOrdinal) ? null : (dbDataReader.GetValue(numberOneOrdinal) as long?));
 					}
-					if (ordinal3 >= 0)
+					if (numberTwoOrdinal >= 0)
 					{
-						record.numberTwo = (dbDataReader.IsDBNull(ordinal3) ? null : (dbDataReader.GetValue(ordinal3) as long?));
+						record.numberTwo = (dbDataReader.IsDBNull(numberTwoOrdinal) ? null : (dbDataReader.GetValue(numberTwoOrdinal) as long?));
 					}
-					if (ordinal4 >= 0)
+					if (authorOrdinal >= 0)
 					{
-						record.author = (dbDataReader.IsDBNull(ordinal4) ? null : (dbDataReader.GetValue(ordinal4) as string));
+						record.author = (dbDataReader.IsDBNull(authorOrdinal) ? null : (dbDataReader.GetValue(authorOrdinal) as string));
 					}
 					dictionary[record.recordId] = record;
 				}
