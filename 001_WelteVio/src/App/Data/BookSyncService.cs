@@ -194,72 +194,72 @@ namespace App.Data
 				string fileName = Path.GetFileName(IFilePath);
 				Queue<string> queue = new Queue<string>();
 				queue.Enqueue(filePath);
-				bool flag = true;
-				bool flag2 = true;
+				bool succeeded = true;
+				bool isFirstListing = true;
 				result = new Dictionary<string, uint>();
-				while (queue.Count > 0 && flag != false)
+				while (queue.Count > 0 && succeeded != false)
 				{
-					string text = queue.Dequeue();
-					string text2 = text.Remove(0, filePath.Length) + "/";
-					string text3 = text2.TrimStart(new char[]
+					string directory = queue.Dequeue();
+					string relativePath = directory.Remove(0, filePath.Length) + "/";
+					string relativeDirectory = relativePath.TrimStart(new char[]
 					{
 						'/'
 					});
-					List<string> list = device.ListDirectory(text);
-					if (list != null)
+					List<string> entries = device.ListDirectory(directory);
+					if (entries != null)
 					{
-						if (flag2)
+						if (isFirstListing)
 						{
-							int num = -1;
-							if ((num = list.IndexOf(Path.DirectorySeparatorChar + fileName)) > 0)
+							int fileIndex = -1;
+							if ((fileIndex = entries.IndexOf(Path.DirectorySeparatorChar + fileName)) > 0)
 							{
-								List<string> list2 = new List<string>(list.Count);
-								list2.Add(list[num]);
-								list2.AddRange(list.GetRange(0, num));
-								if (num < list.Count - 1)
+								List<string> ordered = new List<string>(entries.Count);
+								ordered.Add(entries[fileIndex]);
+								ordered.AddRange(entries.GetRange(0, fileIndex));
+								if (fileIndex < entries.Count - 1)
 								{
-									list2.AddRange(list.GetRange(num + 1, list.Count - 1 - num));
+									ordered.AddRange(entries.GetRange(fileIndex + 1, entries.Count - 1 - fileIndex));
 								}
-								list = list2;
+								entries = ordered;
 							}
-							else if (num == 0)
+							else if (fileIndex == 0)
 							{
-								flag = true;
+								succeeded = true;
 							}
 							else
 							{
-								flag = false;
+								succeeded = false;
 							}
-							flag2 = false;
+							isFirstListing = false;
 						}
 						int i = 0;
-						while (i < list.Count && flag != false)
+						while (i < entries.Count && succeeded != false)
 						{
-							string text4 = text + "/" + list[i];
-							Dictionary<string, string> fileInfoDictionary = device.GetFileInfo(text4);
+							string entryPath = directory + "/" + entries[i];
+							Dictionary<string, string> fileInfoDictionary = device.GetFileInfo(entryPath);
 							if (AfcClient.IsDirectoryInfo(fileInfoDictionary))
 							{
-								queue.Enqueue(text4);
+								queue.Enqueue(entryPath);
 							}
 							else if (AfcClient.IsRegularFileInfo(fileInfoDictionary))
 							{
-								string key = text3 + list[i];
+								string key = relativeDirectory + entries[i];
 								uint value = (uint)AfcClient.GetFileSize(fileInfoDictionary);
 								result.Add(key, value);
 							}
 							else
 							{
-								flag = false;
+								succeeded = false;
 							}
 							i++;
 						}
 					}
 					else
 					{
-						flag = false;
+						succeeded = false;
 					}
 				}
-				if (!flag)
+				if (!succeeded)
 				{
 					result = null;
 				}
@@ -360,13 +360,13 @@ namespace App.Data
 					using (ZipFile zipFile = new ZipFile(stream))
 					{
 						zipFile.IsStreamOwner = true;
-						bool flag = !pack.IsCancelationRequested;
-						bool flag2 = false;
+						bool succeeded = !pack.IsCancelationRequested;
+						bool hashRead = false;
 						iPADeviceHash = null;
 						Dictionary<string, uint> dictionary = new Dictionary<string, uint>();
 						for (int i = 0; i < zipFile.Count; i++)
 						{
-							if (!flag)
+							if (!succeeded)
 							{
 								break;
 							}
@@ -375,7 +375,7 @@ namespace App.Data
 							{
 								if (BookSyncService.HasParentSegment(entryByIndex.Name))
 								{
-									flag = false;
+									succeeded = false;
 									break;
 								}
 								string IDevicePath = filePath + "/" + entryByIndex.Name;
@@ -386,11 +386,11 @@ namespace App.Data
 								string IDeviceDirectory = BookSyncService.ConvertAfcPath(directoryName);
 								if (!AfcClient.IsDirectoryInfo(fileSystem.GetFileInfo(IDeviceDirectory)))
 								{
-									flag = fileSystem.CreateDirectory(IDeviceDirectory);
+									succeeded = fileSystem.CreateDirectory(IDeviceDirectory);
 								}
-								if (flag)
+								if (succeeded)
 								{
-									if (!flag2 && string.Equals(Path.GetExtension(PCPath), ".inf", StringComparison.OrdinalIgnoreCase))
+									if (!hashRead && string.Equals(Path.GetExtension(PCPath), ".inf", StringComparison.OrdinalIgnoreCase))
 									{
 										MemoryStream memoryStream = new MemoryStream();
 										try
@@ -398,23 +398,23 @@ namespace App.Data
 											StreamHelper.Copy(zipFile.GetInputStream(entryByIndex), memoryStream, 4096);
 											memoryStream.Position = 0L;
 											iPADeviceHash = HashesEvaluator.GetMD5HashString(memoryStream);
-											flag2 = true;
-											flag = (fileSystem.WriteFile(IDevicePath, memoryStream, 4096, true, pack.CreateNested()) && !pack.IsCancelationRequested);
+											hashRead = true;
+											succeeded = (fileSystem.WriteFile(IDevicePath, memoryStream, 4096, true, pack.CreateNested()) && !pack.IsCancelationRequested);
 										}
 										catch
 										{
-											flag = false;
+											succeeded = false;
 										}
 										memoryStream.Close();
 									}
 									else
 									{
-										flag = (fileSystem.WriteFile(IDevicePath, zipFile.GetInputStream(entryByIndex), 4096, true, pack.CreateNested()) && !pack.IsCancelationRequested);
+										succeeded = (fileSystem.WriteFile(IDevicePath, zipFile.GetInputStream(entryByIndex), 4096, true, pack.CreateNested()) && !pack.IsCancelationRequested);
 									}
 								}
 							}
 						}
-						result = flag;
+						result = succeeded;
 						if (result)
 						{
 							outStream = new ZipFileStream(dictionary, 0);
